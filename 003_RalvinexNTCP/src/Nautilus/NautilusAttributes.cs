@@ -1,0 +1,20 @@
+namespace Ralvinex.NTCP.Nautilus
+{
+    /// <summary>
+    /// The subcode is added to 0x00010000, so a subcode of 3 becomes tag 0x00010003, which matches
+    /// the Parameters enums used by the command classes.
+    /// </summary>
+    public class NautilusResponseAttribute : NtcpResponseAttribute
+    {
+        public NautilusResponseAttribute(int subcode) : base(0x00010000 + subcode)
+        {
+        }
+    }
+
+    public class NautilusRequestAttribute : NtcpRequestAttribute
+    {
+        public NautilusRequestAttribute(int subcode) : base(0x00010000 + subcode)
+        {
+        }
+    }
+}
