@@ -388,8 +388,8 @@ namespace NautilusDiscovery
                  */
                 filter = new Wrapper_MidedorClient_struct.DiscoveyFilter_T[1];
                 // A single filter keeps only devices whose application name matches "Core".
-                filter[0].filter = (Wrapper_MidedorClient_struct.DiscoveryFilterKey_E)
-                    Wrapper_MidedorClient_struct.DiscoveryFilterKey_E.FILTER_DEVICE_APP_NAME;
+                filter[0].filter = (int)
+                    Wrapper_MidedorClient_struct.DiscoveryFilter_E.DISCOVERY_FILTER_APP_NAME;
                 filter[0].string_value = DEFAULT_CORE_NAME;
            
                 // OnDiscovery stays true for the whole blocking call and is cleared on both

@@ -1,5 +1,5 @@
 using System;
-using Tracer;
+using Ralvinex.Tracer;
 
 namespace NautilusDiscovery
 {

@@ -784,18 +784,18 @@ namespace Ralvinex.NTCP
         /// This sub-code is the field identifier used to look up the value in the reply message.
         /// </summary>
         internal int SubCode { get; set; }
-        public NtcpResponseAttribute(int subcode)
+        public NtcpResponseAttribute(object subcode)
         {
-            SubCode = subcode;
+            SubCode = Convert.ToInt32(subcode);
         }
     }
 
     public class NtcpRequestAttribute : System.Attribute
     {
         internal int SubCode { get; set; }
-        public NtcpRequestAttribute(int subcode)
+        public NtcpRequestAttribute(object subcode)
         {
-            SubCode = subcode;
+            SubCode = Convert.ToInt32(subcode);
         }
     }
 

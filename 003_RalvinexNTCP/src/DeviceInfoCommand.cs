@@ -1,4 +1,3 @@
-using GenericNtcpWrapper;
 
 namespace Ralvinex.NTCP {
     /// <summary>

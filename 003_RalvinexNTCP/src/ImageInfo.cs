@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using GenericNtcpWrapper;
 
 namespace Ralvinex.NTCP {
 	/// <summary>

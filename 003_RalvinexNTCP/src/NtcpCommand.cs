@@ -1,4 +1,3 @@
-using NTCP;
 using System;
 
 namespace Ralvinex.NTCP
