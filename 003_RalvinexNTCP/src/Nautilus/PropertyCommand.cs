@@ -77,24 +77,6 @@ namespace Ralvinex.NTCP.Nautilus
         [NtcpResponse((int)Parameters.NAME)]
         public string Name { get; set; }
 
-        /// <summary>
-        /// Value is both sent and received under VALUE; its runtime type should match Type, which
-        /// the Type setter enforces.
-        /// </summary>
-        [NtcpRequest((int)Parameters.VALUE)]
-        [NtcpResponse((int)Parameters.VALUE)]
-        public object Value
-        {
-            get
-            {
-                return _value;
-            }
-            set
-            {
-                _value = value;
-            }
-        }
-
         [NtcpRequest((int)Parameters.TYPE)]
         [NtcpResponse((int)Parameters.TYPE)]
         public string Type
@@ -169,6 +151,24 @@ namespace Ralvinex.NTCP.Nautilus
                 // The new type name is stored after Value has been adjusted, so the checks above
                 // compare against the new type only.
                 _type = value;
+            }
+        }
+
+        /// <summary>
+        /// Value is both sent and received under VALUE; its runtime type should match Type, which
+        /// the Type setter enforces.
+        /// </summary>
+        [NtcpRequest((int)Parameters.VALUE)]
+        [NtcpResponse((int)Parameters.VALUE)]
+        public object Value
+        {
+            get
+            {
+                return _value;
+            }
+            set
+            {
+                _value = value;
             }
         }
 
