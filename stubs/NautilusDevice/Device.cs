@@ -49,7 +49,15 @@ namespace NautilusDevice
 
         public string Ip => Get("ip");
 
-        public string Get(string key) => values.TryGetValue(key, out var v) ? v : "";
+        public IEnumerable<KeyValuePair<string, string>> All
+        {
+            get { lock (values) return values.OrderBy(p => p.Key).ToList(); }
+        }
+
+        public string Get(string key)
+        {
+            lock (values) return values.TryGetValue(key, out var v) ? v : "";
+        }
 
         public int GetInt(string key) => int.TryParse(Get(key), out var v) ? v : 0;
 

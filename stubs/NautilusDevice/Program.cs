@@ -1,6 +1,8 @@
 // Nautilus device stand-in: simulates the devices listed in a settings file (devices.ini), each on
 // its own loopback address, with the NTCP service (port 32589, events 32590) over the wire form of
-// stubs/CommunicationMaster. It stands in for real devices, which can't be had here.
+// stubs/CommunicationMaster and the discovery/configuration service (port 42000, UDP and TCP) of
+// stubs/MidedorClientLib. A discovery sent to 127.0.0.1:42000 is answered by every device.
+// It stands in for real devices, which can't be had here.
 // usage: mono NautilusDevice.exe [settings file] [data folder]
 using System;
 using System.Collections.Generic;
@@ -14,16 +16,52 @@ namespace NautilusDevice
     public class Server : IDisposable
     {
         readonly List<TcpListener> listeners = new List<TcpListener>();
+        readonly List<UdpClient> sockets = new List<UdpClient>();
 
         public List<Device> Devices { get; private set; }
 
         public Server(string settingsFile, string dataRoot)
         {
             Devices = Device.Load(settingsFile, dataRoot);
+            var midedor = new List<MidedorService>();
             foreach (var device in Devices)
             {
                 new NtcpService(device).Start(listeners);
+                var service = new MidedorService(device);
+                service.Start(listeners, sockets);
+                midedor.Add(service);
             }
+            Bind(sockets, new IPEndPoint(IPAddress.Loopback, MidedorService.PORT), (text, from) =>
+            {
+                foreach (var service in midedor) service.AnswerDiscovery(from);
+            });
+        }
+
+        /// <summary>Receives the datagrams sent to the end point (shared with other sockets).</summary>
+        internal static UdpClient Bind(List<UdpClient> sockets, IPEndPoint endPoint, Action<string, IPEndPoint> receive)
+        {
+            var udp = new UdpClient();
+            udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            udp.Client.Bind(endPoint);
+            lock (sockets) sockets.Add(udp);
+            Background(() =>
+            {
+                while (true)
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] data;
+                    try { data = udp.Receive(ref from); }
+                    catch (Exception)
+                    {
+                        if (udp.Client == null || !udp.Client.IsBound) return;
+                        Thread.Sleep(10);
+                        continue;
+                    }
+                    string text = System.Text.Encoding.UTF8.GetString(data);
+                    if (text.StartsWith("DISCOVER\n")) receive(text, from);
+                }
+            });
+            return udp;
         }
 
         /// <summary>Accepts connections on the end point, each served on its own thread.</summary>
@@ -54,6 +92,7 @@ namespace NautilusDevice
         public void Dispose()
         {
             lock (listeners) foreach (var l in listeners) l.Stop();
+            lock (sockets) foreach (var s in sockets) s.Close();
         }
     }
 
