@@ -868,8 +868,7 @@ namespace VRCLibrary.NET
                         IDDelayLastChangeMs = intVal;
                     }
 
-                    // All four ID status fields read the same tag 14062, so they always hold the
-                    // same value.
+                    // The four ID status fields read the tags 14062 to 14065, one each.
                     res = BufferInterface.Interpreter_GetInt32(out intVal, 14062, ReceivedRuffer);
 
                     if (res == 0)
@@ -878,21 +877,21 @@ namespace VRCLibrary.NET
                         ID0Status = intVal;
                     }
 
-                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14062, ReceivedRuffer);
+                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14063, ReceivedRuffer);
 
                     if (res == 0)
                     {
                         ID1Status = intVal;
                     }
 
-                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14062, ReceivedRuffer);
+                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14064, ReceivedRuffer);
 
                     if (res == 0)
                     {
                         ID2Status = intVal;
                     }
 
-                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14062, ReceivedRuffer);
+                    res = BufferInterface.Interpreter_GetInt32(out intVal, 14065, ReceivedRuffer);
 
                     if (res == 0)
                     {
@@ -1316,19 +1315,19 @@ namespace VRCLibrary.NET
 
                     if (ID1Status != -1)
                     {
-                        //14062
+                        //14063
                         toRet += "ID 1 STATUS : " + ID1Status + "\r\n";
                     }
 
                     if (ID2Status != -1)
                     {
-                        //14062
+                        //14064
                         toRet += "ID 2 STATUS : " + ID2Status + "\r\n";
                     }
 
                     if (ID3Status != -1)
                     {
-                        //14062
+                        //14065
                         toRet += "ID 3 STATUS : " + ID3Status + "\r\n";
                     }
 
