@@ -97,7 +97,7 @@ namespace ntcpsdk.NET
 
         public static int Interpreter_GetString(out string value, int code, byte[] buffer, Encoding encoding)
         {
-            value = "";
+            value = null;
             if (!Find(buffer, code, out int offset, out int size)) return Constants.NET_ERROR_MALFORMED_MSG;
             value = encoding.GetString(buffer, offset, size);
             return Constants.NET_SUCCESS;
