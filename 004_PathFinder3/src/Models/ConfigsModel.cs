@@ -220,7 +220,7 @@ namespace PathFinder3.Models
         /// Stop updating
         /// </summary>
         /// <returns></returns>
-        private bool Stop()
+        public bool Stop()
         {
             try
             {

@@ -20,8 +20,8 @@ namespace PathFinder3.Views
 		private DevicesViewModel vm = new DevicesViewModel();
 
 		/// <summary>
-		/// Starts on the IP column; DataGrid_Sorting replaces it with the clicked column's display
-		/// index.
+		/// Starts on the IP column; DataGrid_Sorting replaces it with the clicked column's index in
+		/// Columns.
 		/// </summary>
 		private int sortColumn = IP_COLUMN;
 
@@ -97,7 +97,7 @@ namespace PathFinder3.Views
 		private void DataGrid_Sorting(object sender, DataGridSortingEventArgs e)
 		{
 			// Only remembers the choice; Handled stays false, so the grid still runs its own sort.
-			sortColumn = e.Column.DisplayIndex;
+			sortColumn = devicesGrid.Columns.IndexOf(e.Column);
 
 			// Toggle the sort direction
 			if (e.Column.SortDirection == null)

@@ -1,4 +1,3 @@
-using PathFinder3.Base;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -266,6 +266,8 @@ namespace PathFinder3.Views.Tasks
                 Model.PropertyChanged -= Model_PropertyChanged;
                 Model.PropertyChanged += Model_PropertyChanged;
 
+                HandleConfigData();
+
                 return true;
             }
             catch (Exception e)

@@ -13,7 +13,6 @@ namespace PathFinder3.Views.Tasks
     using PathFinder3.Data;
     using PathFinder3.Models;
     using PathFinder3.Utils;
-    using Ralvinex.Framework.NTCP;
     using Ralvinex.Tracer;
 
     /// <summary>
@@ -88,7 +87,9 @@ namespace PathFinder3.Views.Tasks
             {
 
                 // FileTextBox must have been set by the view before this runs.
-                FileTextBox.Document = new FlowDocument(paragraph);
+                // The paragraph joins a document once; a later visit keeps that document.
+                if (paragraph.Parent == null)
+                    FileTextBox.Document = new FlowDocument(paragraph);
 
                 DevicesModel.PropertyChanged -= DeviceModel_PropertyChanged;
                 DevicesModel.PropertyChanged += DeviceModel_PropertyChanged;

@@ -1,6 +1,5 @@
 using PathFinder3.Data;
 using PathFinder3.Models;
-using PathFinder3.Views.Base;
 using System.Windows.Controls;
 
 namespace PathFinder3.Views.Tasks

@@ -1,5 +1,4 @@
 using Ralvinex.Tracer;
-using PathFinder3.Base;
 using PathFinder3.Data;
 using PathFinder3.Models;
 using PathFinder3.Utils;

@@ -1,6 +1,5 @@
 using PathFinder3.Data;
 using PathFinder3.Models;
-using PathFinder3.Views.Base;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using PathFinder3.Base;
 using PathFinder3.Data;
 using PathFinder3.Models;
 using PathFinder3.Utils;
@@ -83,9 +82,9 @@ namespace PathFinder3.Views.Tasks
         }
 
 
-        private const string UPDATE_CONTEXT = "FACTORY_UPDATE";
-        private const string UPDATE_CHECKED_CONTEXT = "FACTORY_UPDATE_CHECKED";
-        private const string REBOOT_CONTEXT = "FACTORY_REBOOT";
+        private const string UPDATE_CONTEXT = "NAUTILUS_UPDATE";
+        private const string UPDATE_CHECKED_CONTEXT = "NAUTILUS_UPDATE_CHECKED";
+        private const string REBOOT_CONTEXT = "NAUTILUS_REBOOT";
 
         #endregion
 
@@ -308,7 +307,7 @@ namespace PathFinder3.Views.Tasks
                 // already changed.
                 foreach (DeviceEntry item in Model.Devices)
                 {
-                    if ((item.Application.IndexOf("Core", 0) > 0) && item.Application.IndexOf("[RUN]", 0) > 0)
+                    if ((item.Application.IndexOf("Core", 0) >= 0) && item.Application.IndexOf("[RUN]", 0) > 0)
                     {
                         item.Selected = true;
                     }
@@ -352,6 +351,7 @@ namespace PathFinder3.Views.Tasks
                 ApplicationModel.Inst.PropertyChanged += Application_PropertyChanged;
                 Model.PropertyChanged -= Model_PropertyChanged;
                 Model.PropertyChanged += Model_PropertyChanged;
+                HandleConfigData();
                 return true;
             }
             catch (Exception ex)

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using PathFinder3.Views.Base;
 using System.Windows.Input;
 
 namespace PathFinder3.Views.Tasks

@@ -248,7 +248,7 @@ namespace PathFinder3.Views.Tasks
                 if (Model.SelectedNetwork == null)
                 {
                     GatewayEnabled = false;
-                    showWifi = false;
+                    ShowWifi = false;
                     return true;
                 }
 

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PathFinder3.Data;
+using PathFinder3.Models;
+using PathFinderSDK.Data;
+using Ralvinex.Tracer;
+using Xunit;
+
+namespace Vision.Tests
+{
+    /// <summary>PathFinder3's models (the WPF views do not run here).</summary>
+    [Collection("Devices")]
+    public class PathFinder3Tests
+    {
+        readonly DeviceFixture devices;
+
+        public PathFinder3Tests(DeviceFixture devices)
+        {
+            this.devices = devices;
+        }
+
+        static DevicesModel Model => DevicesModel.Inst;
+
+        static DeviceEntry Found(string ip)
+        {
+            Model.Search().Wait();
+            return Model.Devices.Single(d => d.Ip == ip);
+        }
+
+        static void Select(DeviceEntry device)
+        {
+            Model.SelectedDevice = device;
+            Model.GetInfo().Wait();
+        }
+
+        [Fact]
+        public void SearchListsTheDevicesAndSelectionReadsTheConfiguration()
+        {
+            var names = new List<string>();
+            Model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+            var device = Found(DeviceFixture.Core);
+            Select(device);
+
+            Assert.Equal(4, Model.Devices.Count);
+            Assert.Equal(DeviceFixture.Core, Model.Config.Device.Ip);
+            Assert.Equal("eth0", Model.SelectedNetwork.Name);
+            Assert.Contains("Image version: 2.1.0", Model.DeviceInfoList.Select(x => x.ToString()));
+            Assert.Contains("Filtered", names);
+            Assert.Contains("SelectedNautilus", names);
+        }
+
+        [Fact]
+        public void NetworksOfTheCheckedDevicesAreNumberedFromTheBaseIp()
+        {
+            foreach (var d in Model.Devices) d.Selected = false;
+            Select(Found(DeviceFixture.NoColonMac));
+            Model.SelectedNetwork.NetMask = "255.255.255.0";
+            Model.SelectedNetwork.Gateway = "127.0.0.254";
+            var first = Model.Devices.Single(d => d.Ip == DeviceFixture.NoColonMac);
+            var second = Model.Devices.Single(d => d.Ip == DeviceFixture.Other);
+            first.Selected = second.Selected = true;
+
+            Model.UpdateNetworks("127.0.1.10").Wait();
+
+            // numbered in list order
+            var order = Model.Devices.Where(d => d.Selected).Select(d => devices.Device(d.Ip)).ToList();
+            Assert.Equal(new[] { "127.0.1.10", "127.0.1.11" }, order.Select(d => d.Get("eth0.ip")));
+            Assert.All(order, d => Assert.Equal("255.255.255.0", d.Get("eth0.netmask")));
+            Assert.All(order, d => Assert.Equal("127.0.0.254", d.Get("eth0.gateway")));
+            foreach (var d in order) d.Set("eth0.ip", d.Ip);
+            first.Selected = second.Selected = false;
+        }
+
+        [Fact]
+        public void OnlyTheCheckedFactoryFieldsAreWritten()
+        {
+            Select(Found(DeviceFixture.Core));
+            var factory = Model.Config.Factory.Clone();
+            factory.BoardSerial = 777;
+            factory.BoardCode = 999;
+            factory.Heads[0].SensorCode = 42;
+            factory.Heads[0].Width = 1;
+
+            Model.UpdateFactorySettings(factory, false, new[] { "BoardSerial", "Head0_SensorCode" }).Wait();
+
+            var device = devices.Device(DeviceFixture.Core);
+            Assert.Equal("777", device.Get("factory.BoardSerial"));
+            Assert.Equal("42", device.Get("factory.Head0.SensorCode"));
+            Assert.Equal("120", device.Get("factory.BoardCode"));
+            Assert.Equal("640", device.Get("factory.Head0.Width"));
+            Assert.Equal(777u, Model.Config.Factory.BoardSerial);
+        }
+
+        [Fact]
+        public void AConfigurationFileIsLoadedAndUploadedOverNtcp()
+        {
+            string file = Path.Combine(devices.DataRoot, "set.json");
+            File.WriteAllText(file, "[{\"Name\":\"app.ini\",\"Content\":\"[app]\\nspeed=1\"},{\"Name\":\"cam.ini\",\"Content\":\"gain=2\"}]");
+            Assert.True(Model.LoadConfigurationFromFile(file));
+            Assert.Equal(new[] { "app.ini", "cam.ini" }, Model.Configurations.Select(f => f.Name));
+            Assert.Equal("app.ini", Model.SelectedFile.Name);
+            Assert.False(Model.LoadConfigurationFromFile(Path.Combine(devices.DataRoot, "none.json")));
+
+            Select(Found(DeviceFixture.CoreNoDemo));
+            Model.SelectedFile.Content = "[app]\nspeed=5";
+            Model.SaveConfiguration();
+
+            Assert.Equal("[app]\nspeed=5", File.ReadAllText(devices.Device(DeviceFixture.CoreNoDemo).FilePath("app.ini")));
+        }
+
+        [Fact]
+        public void ConfirmationsAndTraceCounters()
+        {
+            var app = ApplicationModel.Inst;
+            var raised = new List<string>();
+            app.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            app.AskConfirmation("CTX", "Sure ?");
+            Assert.True(app.Confirming);
+            app.ConfirmOk();
+            Assert.False(app.Confirming);
+            Assert.Equal("CTX", app.ConfirmationContext);
+            Assert.Contains("ConfirmOK", raised);
+
+            app.ResetTraceCounters();
+            TraceX.TraceError("e");
+            TraceX.TraceWarning("w");
+            TraceX.TraceInfo("i");
+            TraceX.TraceIn("not counted");
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { app.ErrorCount, app.WarningCount, app.InfoCount });
+        }
+    }
+}
