@@ -29,10 +29,14 @@ namespace Vision.Tests
             return Model.Devices.Single(d => d.Ip == ip);
         }
 
+        /// <summary>Selects the device and waits for the configuration its selection reads.</summary>
         static void Select(DeviceEntry device)
         {
+            Model.Config = null;
             Model.SelectedDevice = device;
-            Model.GetInfo().Wait();
+            for (int i = 0; i < 100 && Model.Config == null; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(device.Ip, Model.Config.Device.Ip);
         }
 
         [Fact]
@@ -66,10 +70,16 @@ namespace Vision.Tests
 
             // numbered in list order
             var order = Model.Devices.Where(d => d.Selected).Select(d => devices.Device(d.Ip)).ToList();
-            Assert.Equal(new[] { "127.0.1.10", "127.0.1.11" }, order.Select(d => d.Get("eth0.ip")));
-            Assert.All(order, d => Assert.Equal("255.255.255.0", d.Get("eth0.netmask")));
-            Assert.All(order, d => Assert.Equal("127.0.0.254", d.Get("eth0.gateway")));
-            foreach (var d in order) d.Set("eth0.ip", d.Ip);
+            try
+            {
+                Assert.Equal(new[] { "127.0.1.10", "127.0.1.11" }, order.Select(d => d.Get("eth0.ip")));
+                Assert.All(order, d => Assert.Equal("255.255.255.0", d.Get("eth0.netmask")));
+                Assert.All(order, d => Assert.Equal("127.0.0.254", d.Get("eth0.gateway")));
+            }
+            finally
+            {
+                foreach (var d in order) d.Set("eth0.ip", d.Ip);
+            }
             first.Selected = second.Selected = false;
         }
 

@@ -80,6 +80,13 @@ typedef struct {
 enum { FILTER_DEVICE_CODE = 100, FILTER_BOARD_CODE = 200, FILTER_APP_NAME = 300, FILTER_LOOPBACK = 400 };
 enum { RES_UPLOAD = 2, RES_IN_PROGRESS = 4, RES_FAILED = 6, RES_DONE = 7 };
 
+static long now_ms(void)
+{
+    struct timeval tv;
+    gettimeofday(&tv, NULL);
+    return tv.tv_sec * 1000L + tv.tv_usec / 1000;
+}
+
 /* ---- key=value messages ---- */
 
 typedef struct { char *text; char *data; int data_size; } Reply;
@@ -133,10 +140,21 @@ static int write_all(int fd, const char *p, size_t n)
     return 1;
 }
 
+/* poll() that goes on waiting when a signal interrupts it (the runtime uses signals). */
+static int wait_for(int fd, short events, int timeout_ms)
+{
+    long end = now_ms() + timeout_ms;
+    for (;;) {
+        struct pollfd pfd = { fd, events, 0 };
+        long left = end - now_ms();
+        int r = poll(&pfd, 1, left > 0 ? (int)left : 0);
+        if (r >= 0 || errno != EINTR) return r;
+    }
+}
+
 static int read_byte(int fd, char *c, int timeout_ms)
 {
-    struct pollfd pfd = { fd, POLLIN, 0 };
-    if (poll(&pfd, 1, timeout_ms) <= 0) return 0;
+    if (wait_for(fd, POLLIN, timeout_ms) <= 0) return 0;
     return recv(fd, c, 1, 0) == 1;
 }
 
@@ -279,10 +297,9 @@ static int tcp_connect(const char *localIP, const char *ip, int port, int timeou
     fcntl(fd, F_SETFL, flags | O_NONBLOCK);
     int rc = connect(fd, (struct sockaddr *)&sa, sizeof sa);
     if (rc != 0 && errno == EINPROGRESS) {
-        struct pollfd pfd = { fd, POLLOUT, 0 };
         int err = 0;
         socklen_t len = sizeof err;
-        if (poll(&pfd, 1, timeout_ms > 0 ? timeout_ms : 3000) == 1 && getsockopt(fd, SOL_SOCKET, SO_ERROR, &err, &len) == 0 && err == 0)
+        if (wait_for(fd, POLLOUT, timeout_ms > 0 ? timeout_ms : 3000) == 1 && getsockopt(fd, SOL_SOCKET, SO_ERROR, &err, &len) == 0 && err == 0)
             rc = 0;
     }
     fcntl(fd, F_SETFL, flags);
@@ -428,12 +445,6 @@ static int send_datagram(int fd, int port, const char *text)
     return sendto(fd, text, strlen(text), 0, (struct sockaddr *)&to, sizeof to) >= 0;
 }
 
-static long now_ms(void)
-{
-    struct timeval tv;
-    gettimeofday(&tv, NULL);
-    return tv.tv_sec * 1000L + tv.tv_usec / 1000;
-}
 
 static int passes(const DiscoveryDev_T *d, const Reply *r, const DiscoveyFilter_T *filters, int count)
 {
@@ -465,8 +476,7 @@ int32_t MidedorClient_Discovery(const char *localIP, int32_t remotePort, int32_t
     long end = now_ms() + (timeout_ms > 0 ? timeout_ms : DEFAULT_DISCOVERY_MS);
     char buf[65536];
     for (long left; (left = end - now_ms()) > 0;) {
-        struct pollfd pfd = { fd, POLLIN, 0 };
-        if (poll(&pfd, 1, (int)left) <= 0) break;
+        if (wait_for(fd, POLLIN, (int)left) <= 0) break;
         ssize_t n = recv(fd, buf, sizeof buf - 1, 0);
         if (n <= 0) continue;
         buf[n] = 0;

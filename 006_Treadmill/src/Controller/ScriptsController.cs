@@ -22,28 +22,27 @@ namespace Treadmill.Controller
 
         #region Commands
         /// <summary>
-        /// The command properties are get-only, so each must be assigned during construction or
-        /// they stay null for bindings.
+        /// The command properties are assigned by Initialize, during construction.
         /// </summary>
-        public ICommand RunScriptCommand { get; }
-        public ICommand StopScriptCommand { get; }
-        public ICommand SaveScriptCommand { get; }
-        public ICommand LoadScriptCommand { get; }
-        public ICommand LogErrorCommand { get; }
-        public ICommand LogSuccessCommand { get; }
-        public ICommand StartTestCaseCommand { get; }
-        public ICommand EndTestCaseCommand { get; }
-        public ICommand UpdateCurrentTestCaseCommand { get; }
-        public ICommand SetPropertyCommand { get; }
-        public ICommand CompileCommand { get; }
-        public ICommand StartTestSuiteCommand { get; }
-        public ICommand EndTestSuiteCommand { get; }
-        public ICommand DumpCommand { get; }
-        public ICommand SendUdpCommand { get; }
-        public ICommand BreakAtLineCommand { get; }
-        public ICommand StepThrGhuCommand { get; }
-        public ICommand SaveScriptAsCommand { get; }
-        public ICommand CommentCommand { get; }
+        public ICommand RunScriptCommand { get; private set; }
+        public ICommand StopScriptCommand { get; private set; }
+        public ICommand SaveScriptCommand { get; private set; }
+        public ICommand LoadScriptCommand { get; private set; }
+        public ICommand LogErrorCommand { get; private set; }
+        public ICommand LogSuccessCommand { get; private set; }
+        public ICommand StartTestCaseCommand { get; private set; }
+        public ICommand EndTestCaseCommand { get; private set; }
+        public ICommand UpdateCurrentTestCaseCommand { get; private set; }
+        public ICommand SetPropertyCommand { get; private set; }
+        public ICommand CompileCommand { get; private set; }
+        public ICommand StartTestSuiteCommand { get; private set; }
+        public ICommand EndTestSuiteCommand { get; private set; }
+        public ICommand DumpCommand { get; private set; }
+        public ICommand SendUdpCommand { get; private set; }
+        public ICommand BreakAtLineCommand { get; private set; }
+        public ICommand StepThrGhuCommand { get; private set; }
+        public ICommand SaveScriptAsCommand { get; private set; }
+        public ICommand CommentCommand { get; private set; }
         #endregion Commands
     }
 }

@@ -59,15 +59,15 @@ namespace Treadmill.Models
                 // reference loaded Treadmill assembly
                 param.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
 
-                // reference PathFinder Assemblies
-                param.ReferencedAssemblies.Add("C:\\Progetti\\PathFinder\\PathFinder3\\PathFinder3\\bin\\Debug\\PathFinder3.exe");
-                param.ReferencedAssemblies.Add("C:\\Progetti\\PathFinder\\PathFinder3\\PathFinder3\\bin\\Debug\\PathFinderSDK.dll");
-
                 // reference System Assemblies
                 param.ReferencedAssemblies.Add("System.dll");
-                param.ReferencedAssemblies.Add("C:\\Program Files (x86)\\Reference Assemblies\\Microsoft\\Framework\\.NETFramework\\v4.5.2\\System.Xaml.dll");
-                param.ReferencedAssemblies.Add("C:\\Program Files (x86)\\Reference Assemblies\\Microsoft\\Framework\\.NETFramework\\v4.5.2\\WindowsBase.dll");
-                param.ReferencedAssemblies.Add("C:\\Program Files (x86)\\Reference Assemblies\\Microsoft\\Framework\\.NETFramework\\v4.5.2\\PresentationFramework.dll");
+                // the PathFinder and WPF assemblies, as loaded in this process
+                foreach (var name in new[] { "PathFinder3", "PathFinderSDK", "System.Xaml", "WindowsBase", "PresentationFramework" })
+                {
+                    var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && a.GetName().Name == name);
+                    if (loaded != null)
+                        param.ReferencedAssemblies.Add(loaded.Location);
+                }
 
                 // compile to assembly from source code
                 var result = provider.CompileAssemblyFromSource(param, code);

@@ -50,7 +50,7 @@ namespace Treadmill.Models
           suiteElt.SetAttributeInt("tests", testSuite.TestCases.Count);
           suiteElt.SetAttribute("timestamp", testSuite.StartTime.ToString(ISO_FORMAT_WITH_TZ));
 
-          // Counts error and failure elements written for this suite; it replaces the "failures"
+          // Counts the failure elements written for this suite; it replaces the "failures"
           // attribute once all cases are done.
           int caserrorCount = 0;
           //
@@ -64,7 +64,7 @@ namespace Treadmill.Models
             testCaseElt.SetAttributeInt("accumulatedErrors", testCase.TotalErrorCount);
             suiteElt.Add(testCaseElt);
 
-            // Comment elements go first so they sit ahead of the error and failure elements inside
+            // Comment elements go first so they sit ahead of the failure elements inside
             // each testcase.
             foreach (var comment in testCase.Comments)
             {
@@ -75,7 +75,7 @@ namespace Treadmill.Models
 
             foreach (var failure in testCase.Failures)
             {
-              XElement failureElt = new XElement("error");
+              XElement failureElt = new XElement("failure");
               failureElt.SetAttribute("message", failure.Description);
               failureElt.SetAttribute("type", "untyped");
               failureElt.SetAttribute("classname", "unclassified");
@@ -131,7 +131,7 @@ namespace Treadmill.Models
         //
         //  Ensure path
         //
-        string directoryName = REPORT_DIRECTORY;
+        string directoryName = SettingsModel.Inst.GetString("ScriptLogsDirectory", REPORT_DIRECTORY);
         Utilities.Utils.EnsurePath(directoryName);
         //
         //  Construct filename based on errorcount

@@ -17,8 +17,8 @@ namespace Treadmill.Views
     class ScriptLogsViewModel : ViewModelBase
     {
         /// <summary>
-        /// Reports are read only from this fixed folder; if it is missing, Update leaves the list
-        /// as it was and still returns true.
+        /// Reports are read from the ScriptLogsDirectory setting, this folder when none is set; if
+        /// it is missing, Update leaves the list as it was and still returns true.
         /// </summary>
         const string REPORT_DIRECTORY = @"C:\Ralvinex\Opossum\Treadmill\Reports";
 
@@ -107,7 +107,7 @@ namespace Treadmill.Views
         {
             try
             {
-                string directory = REPORT_DIRECTORY;
+                string directory = SettingsModel.Inst.GetString("ScriptLogsDirectory", REPORT_DIRECTORY);
                 if (!Directory.Exists(directory))
                     return true;
 

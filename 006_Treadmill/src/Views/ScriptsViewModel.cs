@@ -32,7 +32,7 @@ using ICSharpCode.AvalonEdit.Document;
 
 namespace Treadmill.Views
 {
-    class ScriptsViewModel : ViewModelBase, IDragSource
+    partial class ScriptsViewModel : ViewModelBase, IDragSource
     {
         #region FIELDS
         private CompletionWindow completionWindow;
@@ -154,6 +154,7 @@ namespace Treadmill.Views
             NotifyPropertyChangesCommand = new DelegateCommand((x) => NotifyPropertyChangesCounter(), (p) => true);
             MemoryToClipboardCommand = new DelegateCommand((x) => MemoryTrackingToClipboard(), (p) => true);
             CommentCommand = new DelegateCommand((x) => HandleComments(x as string), (x) => true);
+            InitializeProductDump();
             Commands = ScriptsModel.Inst.GetCommands().OrderBy(x => x.Name).ToList();
             var properties = ScriptsModel.Inst.GetProperties().OrderBy(x => x.Name).ToList();
             var metaCommands = ScriptsModel.Inst.GetMetaCommands().OrderBy(x => x.Name).ToList();
@@ -262,9 +263,7 @@ namespace Treadmill.Views
                         break;
                     case nameof(ScriptsModel.ProgressValue): ProgressValue = ScriptsModel.Inst.ProgressValue; break;
                     case nameof(ScriptsModel.ProgressText): ProgressText = ScriptsModel.Inst.ProgressText; break;
-                    // This name is given as a plain string and not with nameof, so a model rename
-                    // will not update it.
-                    case "ScriptsFileName": UpdateWindowTitle(); break;
+                    case nameof(ScriptsModel.ScriptFileName): UpdateWindowTitle(); break;
                     case nameof(ScriptsModel.ExecutionLine): HighlightExecutionLine(ScriptsModel.Inst.ExecutionLine); break;
                     case nameof(ScriptsModel.State): HandleScriptState(); break;
                     case nameof(ScriptsModel.ExecutingScript): ScriptText = ScriptsModel.Inst.ExecutingScript; break;

@@ -6,9 +6,9 @@ using Treadmill.ViewModels;
 using Treadmill.Models;
 using Treadmill.Utilities;
 
-namespace Treadmill.view
+namespace Treadmill.Views
 {
-    class ScriptsViewModel : ViewModelBase
+    partial class ScriptsViewModel : ViewModelBase
     {
         public ICommand DumpProductCommand { get; set; }
         public ICommand CopyProductDumpToClipboardCommand { get; set; }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// the tests run the compiler and the reporter, which are internal
+[assembly: InternalsVisibleTo("Vision.Tests")]
