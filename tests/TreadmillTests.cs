@@ -37,6 +37,27 @@ namespace Vision.Tests
         }
 
         [Fact]
+        public void TheHostsMainViewModelGivesTheScriptCommandsAndProperties()
+        {
+            Assert.True(ScriptsModel.Inst.Initialize());
+            Assert.Empty(ScriptsModel.Inst.GetCommands());
+
+            AppModel.Inst.Client = new PathFinder3.Views.MainViewModel();
+            try
+            {
+                Assert.True(ScriptsModel.Inst.Initialize());
+                Assert.Contains("SearchCommand", ScriptsModel.Inst.GetCommands().Select(c => c.Name));
+                Assert.Contains("ScriptsCommand", ScriptsModel.Inst.GetCommands().Select(c => c.Name));
+                Assert.Contains(ScriptsModel.Inst.GetProperties(), p => p.Name == "DevicesModel" && p.Description == "DevicesModel");
+            }
+            finally
+            {
+                AppModel.Inst.Client = null;
+                ScriptsModel.Inst.Initialize();
+            }
+        }
+
+        [Fact]
         public void CompileErrorsKeepTheScriptLinesAndAFailingScriptIsFalse()
         {
             var compiler = new ScriptCompiler();

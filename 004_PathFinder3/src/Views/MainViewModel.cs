@@ -19,6 +19,7 @@ namespace PathFinder3.Views
             ResetTraceCountersCommand = new DelegateCommand(x => ApplicationModel.Inst.ResetTraceCounters(), x => true);
             DebugCommand = new DelegateCommand(x => new DebugView { Owner = Application.Current.MainWindow }.Show(), x => true);
             ConfigsCommand = new DelegateCommand(x => new ConfigsView { Owner = Application.Current.MainWindow }.Show(), x => true);
+            ScriptsCommand = new DelegateCommand(x => OpenScripts(), x => true);
         }
 
         public DevicesModel DevicesModel => DevicesModel.Inst;
@@ -35,6 +36,15 @@ namespace PathFinder3.Views
         public ICommand DebugCommand { get; private set; }
 
         public ICommand ConfigsCommand { get; private set; }
+
+        /// <summary>Opens Treadmill's script window: this view model's commands become its script commands.</summary>
+        public ICommand ScriptsCommand { get; private set; }
+
+        private void OpenScripts()
+        {
+            Treadmill.Models.AppModel.Inst.Client = this;
+            new Treadmill.Views.ScriptsView { Owner = Application.Current.MainWindow }.Show();
+        }
 
         /// <summary>
         /// The window is shown: the devices are searched for the first time.
