@@ -76,7 +76,7 @@ namespace VrcDevice
                         byte[] records = null;
                         int length = 0;
                         int result = device.Execute(session, command, channel, fields, ref records, ref length);
-                        byte[] frame = Frame(command, result, records, length);
+                        byte[] frame = VRCClient.Frame(command, result, records, length);
                         stream.Write(frame, 0, frame.Length);
                     }
                 }
@@ -107,19 +107,9 @@ namespace VrcDevice
                 byte[] records = null;
                 int length = 0;
                 if (!device.Broadcast(command, fields, ref records, ref length)) continue;
-                byte[] frame = Frame(command, Constants.NET_SUCCESS, records, length);
+                byte[] frame = VRCClient.Frame(command, Constants.NET_SUCCESS, records, length);
                 socket.Send(frame, frame.Length, from);
             }
-        }
-
-        public static byte[] Frame(int command, int result, byte[] records, int length)
-        {
-            byte[] fields = BufferInterface.WithHeader(records, records == null ? 0 : length);
-            var frame = new byte[8 + fields.Length];
-            BitConverter.GetBytes(command).CopyTo(frame, 0);
-            BitConverter.GetBytes(result).CopyTo(frame, 4);
-            fields.CopyTo(frame, 8);
-            return frame;
         }
 
         static byte[] ReadExactly(Stream stream, int n)

@@ -99,7 +99,8 @@ namespace ntcpsdk.NET
             }
         }
 
-        internal static byte[] Frame(int command, int second, byte[] records, int length)
+        /// <summary>int32 command, int32 channel (request) or result (reply), then the field buffer.</summary>
+        public static byte[] Frame(int command, int second, byte[] records, int length)
         {
             byte[] fields = BufferInterface.WithHeader(records, records == null ? 0 : length);
             var frame = new byte[8 + fields.Length];
