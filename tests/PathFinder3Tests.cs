@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using PathFinder3.Data;
 using PathFinder3.Models;
 using PathFinderSDK.Data;
@@ -23,9 +26,30 @@ namespace Vision.Tests
 
         static DevicesModel Model => DevicesModel.Inst;
 
+        /// <summary>Runs an async job as a UI thread does: its continuations come back to this thread.</summary>
+        sealed class UiLoop : SynchronizationContext
+        {
+            readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+
+            public static void Run(Func<Task> job)
+            {
+                var loop = new UiLoop();
+                var old = Current;
+                SetSynchronizationContext(loop);
+                try
+                {
+                    job().ContinueWith(t => loop.queue.CompleteAdding(), TaskScheduler.Default);
+                    foreach (var action in loop.queue.GetConsumingEnumerable()) action();
+                }
+                finally { SetSynchronizationContext(old); }
+            }
+        }
+
         static DeviceEntry Found(string ip)
         {
-            Model.Search().Wait();
+            UiLoop.Run(Model.Search);
             return Model.Devices.Single(d => d.Ip == ip);
         }
 
@@ -43,7 +67,9 @@ namespace Vision.Tests
         public void SearchListsTheDevicesAndSelectionReadsTheConfiguration()
         {
             var names = new List<string>();
+            int caller = Thread.CurrentThread.ManagedThreadId, filteredOn = 0;
             Model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+            Model.PropertyChanged += (s, e) => { if (e.PropertyName == "Filtered") filteredOn = Thread.CurrentThread.ManagedThreadId; };
             var device = Found(DeviceFixture.Core);
             Select(device);
 
@@ -52,6 +78,8 @@ namespace Vision.Tests
             Assert.Equal("eth0", Model.SelectedNetwork.Name);
             Assert.Contains("Image version: 2.1.0", Model.DeviceInfoList.Select(x => x.ToString()));
             Assert.Contains("Filtered", names);
+            // the view re-sorts its grid on "Filtered": it must come on the thread that searched
+            Assert.Equal(caller, filteredOn);
             Assert.Contains("SelectedNautilus", names);
         }
 

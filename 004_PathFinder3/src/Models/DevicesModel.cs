@@ -130,28 +130,27 @@ namespace PathFinder3.Models
         /// <summary>
         /// Discovers the devices; the ones added by hand stay in the list.
         /// </summary>
-        public Task Search()
+        public async Task Search()
         {
             if (Searching)
-                return Task.FromResult(false);
+                return;
             Searching = true;
-            return Task.Run(() =>
+            try
             {
-                try
-                {
-                    var found = Client.Discover() ?? new List<DeviceEntry>();
-                    found.AddRange(Devices.Where(x => x.Manual && found.All(f => f.Ip != x.Ip)));
-                    Devices = found;
-                }
-                catch (Exception ex)
-                {
-                    TraceX.TraceError("Failed to Search: " + ex.Message);
-                }
-                finally
-                {
-                    Searching = false;
-                }
-            });
+                // Discovery runs on a worker thread; the list is set back on the caller's (UI)
+                // thread, where the views handle its change.
+                var found = await Task.Run(() => Client.Discover()) ?? new List<DeviceEntry>();
+                found.AddRange(Devices.Where(x => x.Manual && found.All(f => f.Ip != x.Ip)));
+                Devices = found;
+            }
+            catch (Exception ex)
+            {
+                TraceX.TraceError("Failed to Search: " + ex.Message);
+            }
+            finally
+            {
+                Searching = false;
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Reflection;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using Ralvinex.Tracer;
@@ -44,8 +45,8 @@ namespace Treadmill.Converters
         }
         // Unknown values show no image.
         if (filename == null) return null;
-        // The path is relative, so it resolves against the binding's base URI.
-        return new BitmapImage(new Uri($"../Images/{filename}", UriKind.Relative));
+        // The images are resources of this assembly, loaded by pack URI like ScriptLogsViewModel's.
+        return new BitmapImage(new Uri("pack://application:,,,/" + Assembly.GetExecutingAssembly().GetName().Name + $";component/Images/{filename}"));
       }
       catch (Exception ex)
       {

@@ -149,6 +149,9 @@ namespace PathFinder3.Views.Tasks
                 Unloaded();
                 Model.PropertyChanged += Model_PropertyChanged;
                 ApplicationModel.Inst.PropertyChanged += Application_PropertyChanged;
+                // Changes made while the tab was hidden were not seen: read the current state.
+                HandleConfig();
+                HandleSelectedNetwork();
                 return true;
             }
             catch (Exception ex)
