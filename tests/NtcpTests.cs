@@ -72,13 +72,23 @@ namespace Vision.Tests
                 var raw = new FileCommand { Operation = FileCommand.Operations.READ, Filename = "missing.txt" }.SendMessage(host, 2000);
                 Assert.True(raw.IsError());
                 Assert.Equal("File not found: missing.txt", raw.ErrorMessage());
+
+                // a reply larger than the command's buffer is reported as such, not as a timeout
+                new FileCommand { Operation = FileCommand.Operations.WRITE, Filename = "big.bin", File = new MemoryStream(new byte[20000]) }.Send(host, 2000);
+                var big = new FileCommand { Operation = FileCommand.Operations.READ, Filename = "big.bin" }.Send(host, 2000);
+                Assert.Equal(NtcpExceptionCode.BUFFER_TOO_SMALL, big.Result);
+                Assert.Equal("Buffer too small", big.ErrorMessage());
+
+                // a host moved to another device hands out no socket of the old connection
+                host.Connect(DeviceFixture.CoreNoDemo, NtcpHost.PORT);
+                Assert.False(((StatusCommand)new StatusCommand().Send(host, 2000)).Demo);
             }
             using (var host = Connect(DeviceFixture.Nobody))
             {
+                // the exchange fails with its own error, not as a timeout
                 var ping = new PingCommand<string> { Message = "x" }.Send(host, 500);
-                Assert.Null(ping);
                 Assert.True(ping.IsError());
-                Assert.Equal("timeout", ping.ErrorMessage());
+                Assert.Equal(NtcpExceptionCode.SOCKET_CLOSED, ping.Result);
             }
             // an address that is no address gives no host at all
             using (var host = Connect("not-an-ip"))
@@ -98,6 +108,9 @@ namespace Vision.Tests
             {
                 var ping = (PingCommand<string>)new PingCommand<string> { Message = text }.Send(host, 2000);
                 Assert.Equal(text, ping.Message);
+                // UTF-8 text comes back as it went
+                ping = (PingCommand<string>)new PingCommand<string> { Message = "Grüße, 温度" }.Send(host, 2000);
+                Assert.Equal("Grüße, 温度", ping.Message);
             }
         }
 
@@ -146,6 +159,21 @@ namespace Vision.Tests
             Assert.Equal(2, stats.Threads[1].Steps.Count);
             Assert.Equal("step11", stats.Threads[1].Steps[1].Steps);
             Assert.Equal(11, stats.Threads[1].Steps[1].Count);
+
+            // a string array holds each occurrence of its field
+            reply.addCode(0x10009, "first");
+            reply.addCode(0x10009, "second");
+            var names = new NamesReply();
+            names.Fill(reply);
+            Assert.Equal(new[] { "first", "second" }, names.Names);
+        }
+
+        class NamesReply : AbstractNtcpCommand
+        {
+            public override int GetCommandCode() => 1;
+
+            [NtcpResponse(0x10009)]
+            public string[] Names { get; set; }
         }
 
         [Fact]
@@ -185,6 +213,7 @@ namespace Vision.Tests
                 var wrong = new PingCommand<string>().Recv(infoOnly, 2000);
                 Assert.True(wrong.IsError());
                 Assert.Equal(1000009, wrong.getCode(1, out int code) ? code : 0);
+                Assert.Equal("Received a command with code 60957, expected 60956", wrong.ErrorMessage());
                 // nothing more is published: a plain timeout
                 Assert.Null(new DeviceInfoCommand().Recv(all, 300));
 
@@ -211,7 +240,8 @@ namespace Vision.Tests
         [Fact]
         public void ImageFieldsGoOutAndComeBackAsBitmaps()
         {
-            const int width = 4, height = 2, bpp = 3;
+            // rows of 15 bytes: the bitmap pads each to a stride of 16
+            const int width = 5, height = 2, bpp = 3;
             byte[] pixels = new byte[width * height * bpp];
             for (int i = 0; i < pixels.Length; i++) pixels[i] = (byte)(i * 7);
             var handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
@@ -236,6 +266,8 @@ namespace Vision.Tests
                     }
                     using (var wrongSize = new Bitmap(width + 1, height, PixelFormat.Format24bppRgb))
                         Assert.False(reply.Fill(wrongSize, 0x10001));
+                    using (var wrongFormat = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+                        Assert.False(reply.Fill(wrongFormat, 0x10001));
                 }
             }
             finally

@@ -327,8 +327,11 @@ namespace Ralvinex.NTCP
                 }
                 else if (type == typeof(String[]))
                 {
-                    String[] value = FillBuffer<String>(ref message, ref o, ref attr);
-                    pi.SetValue(o, value, null);
+                    // Strings have no fixed size: each one is its own occurrence of the field.
+                    List<String> value = new List<String>();
+                    String s;
+                    while (message.getCode(attr.SubCode, out s, value.Count)) value.Add(s);
+                    pi.SetValue(o, value.Count > 0 ? value.ToArray() : null, null);
                     return true;
                 }
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -432,7 +435,10 @@ namespace Ralvinex.NTCP
                 {
                     // Protocol errors are turned into a synthetic reply carrying the error code
                     // and text, so the caller still gets a filled command whose Result and
-                    // ErrorMessage describe the failure.
+                    // ErrorMessage describe the failure. A reply received here is dropped, and the
+                    // synthetic one is always ours to dispose.
+                    if( dispose_response && response != null ) response.Dispose( );
+                    dispose_response = true;
                     response = new NtcpMessage( 1024 );
                     response.CommandCode = GetCommandCode( );
                     response.addCode( (int)NtcpCodes.NTCP_ATTR_RESULT, ex.Code );
@@ -450,9 +456,8 @@ namespace Ralvinex.NTCP
             }
             finally
             {
-                // A synthetic error reply replaces the caller's buffer in the local variable, so
-                // it is disposed here only when the caller supplied no buffer; otherwise it is
-                // left undisposed.
+                // The reply is disposed here when this method owns it: one created for a caller
+                // that supplied no buffer, or a synthetic error reply.
                 if( dispose_response && response != null )
                     response.Dispose( );
             }
@@ -531,26 +536,25 @@ namespace Ralvinex.NTCP
                                 return response;
                             }
                         }
-                        catch( NtcpException ex )
+                        catch( NtcpException )
                         {
                             // A response buffer created here is disposed on failure, but a
-                            // caller-supplied buffer is left for the caller to dispose.
+                            // caller-supplied buffer is left for the caller to dispose. The
+                            // exception goes on to Send or SendMessage, which report its code.
                             if( dispose ) response.Dispose( );
-                            // Rethrowing with "throw ex" resets the stack trace; the outer catch
-                            // then logs it and returns null, so this exception never reaches Send
-                            // or SendMessage.
-                            throw ex;
+                            throw;
                         }
+                        if( dispose ) response.Dispose( );
                     }
                     return null;
                 }
             }
             catch( Exception ex )
             {
-                // Any exception other than one rethrown from the receive step is swallowed here
-                // and reported as a null result, which callers treat the same as a timeout.
-                Console.WriteLine( ex.Message );
-                return null;
+                // Any other exception is reported like a protocol error, with its text, instead of
+                // as a null result that callers take for a timeout.
+                if( ex is NtcpException ) throw;
+                throw new NtcpException( NtcpExceptionCode.NOT_EXPECTED_ERROR, ex.Message, ex );
             }
             finally
             {
@@ -759,10 +763,12 @@ namespace Ralvinex.NTCP
                 {
                     // A reply for a different command is rejected, and a buffer created here is
                     // disposed before the error reply is built.
-                    if (response.CommandCode == GetCommandCode()) return response;
+                    int received = response.CommandCode;
+                    if (received == GetCommandCode()) return response;
                     if( dispose ) response.Dispose( );
-                    throw new NtcpException( 1000009, string.Format( "Received a command with code {0}, expected {1}", response.CommandCode, this.GetCommandCode() ) );
+                    throw new NtcpException( 1000009, string.Format( "Received a command with code {0}, expected {1}", received, this.GetCommandCode() ) );
                 }
+                if( dispose ) response.Dispose( );
             }
             catch (NtcpException ex)
             {
@@ -773,7 +779,7 @@ namespace Ralvinex.NTCP
                 return response;
             }
             // A false return from Recv with no exception, such as a timeout, yields null rather
-            // than an error reply.
+            // than an error reply; a buffer created here is disposed first.
             return null;
         }
     }

@@ -85,6 +85,12 @@ namespace Ralvinex.NTCP
                 }
             }
 
+            // The pooled sockets were closed with the handle: none is handed out again.
+            lock (_lock_connection_pool)
+            {
+                if (sockets != null) sockets.Clear();
+            }
+
             port = 0;
             address = string.Empty;
         }
@@ -172,6 +178,14 @@ namespace Ralvinex.NTCP
                     sockets = new Dictionary<Thread, IList<NtcpSocket>>();
                 }
 
+                // Sockets pooled by threads that have ended are closed and dropped.
+                foreach (Thread dead in new List<Thread>(sockets.Keys))
+                {
+                    if (dead.IsAlive) continue;
+                    foreach (NtcpSocket s in sockets[dead]) s.Dispose();
+                    sockets.Remove(dead);
+                }
+
                 if (!sockets.ContainsKey(Thread.CurrentThread))
                 {
                     sockets[Thread.CurrentThread] = new List<NtcpSocket>();
@@ -194,6 +208,10 @@ namespace Ralvinex.NTCP
             // through.
             lock (_lock_host)
             {
+                if (host == IntPtr.Zero)
+                {
+                    throw new NtcpException(NtcpExceptionCode.HOST_NOT_CONNECTED, "Unable to get the socket to a not connected host");
+                }
                 return new NtcpSocket(this, host);
             }
         }
@@ -207,6 +225,13 @@ namespace Ralvinex.NTCP
 
             if (s == null || !s.Connected)
             {
+                return;
+            }
+
+            // A socket that failed an exchange is closed, not pooled.
+            if (error)
+            {
+                s.Dispose();
                 return;
             }
 
@@ -264,6 +289,7 @@ namespace Ralvinex.NTCP
                 NTCP_serverStop();
                 server = false;
             }
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -368,8 +368,8 @@ namespace Ralvinex.NTCP
             }
 
 
-            // Decoded as ASCII, so any byte above 127 becomes '?'.
-            value = System.Text.Encoding.ASCII.GetString(valueBytes, i, length-i);
+            // Decoded as UTF-8, the encoding whose preamble is skipped above.
+            value = System.Text.Encoding.UTF8.GetString(valueBytes, i, length-i);
 
             if (value != null)
             {
@@ -534,17 +534,15 @@ namespace Ralvinex.NTCP
 
                 try
                 {
-                    // Only width and height are compared. Pixel format and step are not, and the
-                    // rows are copied as one block, so the layout matches only when step equals
-                    // the bitmap stride.
-                    if (image.Width == width && image.Height == height)
+                    // Width, height and pixel size must match the bitmap. Each row is copied on its
+                    // own, from the payload's step to the bitmap's stride.
+                    if (image.Width == width && image.Height == height && pixelSize * 8 == System.Drawing.Image.GetPixelFormatSize(image.PixelFormat))
                     {
-                        // The copy is bounded by the smaller of payload and bitmap: with dataSize
-                        // 921616 and stride 1920 over 480 rows, both are 921600 bytes.
+                        // The copy is bounded by the payload: rows it does not hold stay as they are.
                         long payloadSize = (long)dataSize - 4 * sizeof(int);
-                        long capacity = (long)Math.Abs(imageData.Stride) * imageData.Height;
-                        int copySize = (int)Math.Min(payloadSize, capacity);
-                        SystemTools.CopyUnmanagedMemory(imageData.Scan0, dataPtr, copySize);
+                        int rowSize = Math.Min(width * pixelSize, Math.Abs(imageData.Stride));
+                        for (int y = 0; y < height && (long)y * step + rowSize <= payloadSize; y++)
+                            SystemTools.CopyUnmanagedMemory(imageData.Scan0 + y * imageData.Stride, dataPtr + y * step, rowSize);
                         return true;
                     }
                 }
