@@ -142,9 +142,10 @@ namespace Ralvinex.Tracer
             // Every message goes to loopback port 33333; the remote copy is sent in addition, not
             // instead.
             soc.SendTo(data, iep);
-            if (bRemote)
+            // When DestinationIP failed to parse, ipRemoteLogger is IPAddress.None, and no remote
+            // copy is sent.
+            if (bRemote && !IPAddress.None.Equals(ipRemoteLogger))
             {
-                // When DestinationIP failed to parse, ipRemoteLogger is IPAddress.None.
                 var endp = new IPEndPoint(ipRemoteLogger, 33333);
                 var iep2 = endp;
                 soc.SendTo(data, iep2);
@@ -326,12 +327,15 @@ namespace Ralvinex.Tracer
                 {
                     try
                     {
-                        // The file is opened and closed for each message; any failure drops only
-                        // the file output, after the callback and UDP have already run.
-                        var sw = File.AppendText(sTraceFile);
-                        sw.WriteLine(sTr);
-                        sw.Flush();
-                        sw.Close();
+                        // The file is opened and closed for each message, also when writing fails;
+                        // any failure drops only the file output, after the callback and UDP have
+                        // already run.
+                        using (var sw = File.AppendText(sTraceFile))
+                        {
+                            sw.WriteLine(sTr);
+                            sw.Flush();
+                            sw.Close();
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -161,9 +161,9 @@ namespace NautilusDiscovery
             }
             catch (Exception ex)
             {
-                // The out parameter must be assigned on every path, so the exception text goes
-                // only to the trace here.
-                errorMessage = string.Empty;
+                // The exception text goes to the caller, as in the other operations, and to the
+                // trace.
+                errorMessage = ex.Message;
                 return TraceX.ReturnFalse("Failed to  RebootDevice : " + ex.Message);
             }
             finally
