@@ -118,8 +118,8 @@ namespace Vision.Tests
             Assert.Contains("update done (4 bytes)", client.GpgProgressText);
             Assert.False(client.UpdatingGpg);
 
-            // an empty file fails on the device, and the update still ends
-            Assert.True(client.UpdateGpg(entry, new byte[0]));
+            // an empty file fails on the device, and the update ends as failed
+            Assert.False(client.UpdateGpg(entry, new byte[0]));
             Assert.Contains("update failed", client.GpgProgressText);
             Assert.Equal(0, client.GpgProgressPercentage);
         }

@@ -266,12 +266,10 @@ namespace PathFinderSDK.Model
                     bool done = false;
                     Wrapper_MidedorClient_struct.UpdateInfo_T updateInfo = new Wrapper_MidedorClient_struct.UpdateInfo_T();
                     Wrapper_MidedorClient.MidedorClientUpdate_GetProgress(handle, out complete, out done,out updateInfo);
-                    // The loop stops only on done; complete is read and not used, and an error
-                    // reported in updateInfo is logged but does not end the update or make the
-                    // method return false.
+                    // The loop stops on done, or once an error reported in updateInfo has been shown,
+                    // which makes the method return false; complete is read and not used.
                     if (done) break;
 
-                    if(updateInfo.error != 0) { Console.WriteLine("gpg error"); }
                         // Progress can only rise, so a lower value reported later never moves the
                         // bar backwards.
                         if (updateInfo.progress_value > this.GpgProgressPercentage)
@@ -285,6 +283,8 @@ namespace PathFinderSDK.Model
                         // growing for the length of the update.
                         this.GpgProgressText += updateInfo.progress_string + Environment.NewLine;
                     }
+
+                    Exceptions.ThrowOnError(updateInfo.error, "gpg error: " + updateInfo.error_description);
                 }
 
                 return true;
@@ -355,11 +355,10 @@ namespace PathFinderSDK.Model
             }
             finally
             {
-                // Activity is cleared only when a handle was opened, so a failed connect leaves
-                // the "Async reboot" text in place.
+                // Activity is cleared on every path, also when the connect failed.
+                this.Activity = null;
                 if (handle != IntPtr.Zero)
                 {
-                    this.Activity = null;
                     if (Wrapper_MidedorClient.MidedorClient_Close(ref handle) != 0)
                     {
                         Console.WriteLine("failed to close");
@@ -397,9 +396,9 @@ namespace PathFinderSDK.Model
             }
             finally
             {
+                this.Activity = null;
                 if (handle != IntPtr.Zero)
                 {
-                    this.Activity = null;
                     if (Wrapper_MidedorClient.MidedorClient_Close(ref handle) != 0)
                     {
                         Console.WriteLine("failed to close");
@@ -459,6 +458,7 @@ namespace PathFinderSDK.Model
             try
             {
                 handle = this.OpenSync(device);
+                Exceptions.ThrowOnFalse(handle != IntPtr.Zero, "failed to connect");
 
                 Wrapper_MidedorClient_struct.DeviceFactoryParam_T factoryParam = factory.GetFactoryParams();
 
