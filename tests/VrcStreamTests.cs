@@ -179,5 +179,22 @@ namespace Vision.Tests
             Assert.True(stopped.Wait(5000));
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 3402));
         }
+
+        [Fact]
+        public void StringReceiverKeepsATimeoutAbove65535()
+        {
+            var decoded = new BlockingCollection<VRCReceiverNET.DecodedEventArgs>();
+            var text = new VRCReceiverNET("127.0.0.1", 3403, 66000, VRCReceiverNET.ReceiverProtocol.STRING, Encoding.ASCII, (s, e) => decoded.Add(e), (s, e) => stopped.Set());
+            Assert.Equal(0, text.Start());
+            byte[] line = Encoding.ASCII.GetBytes("PLATE:XY987;");
+            // 66000 ms leaves an idle connection open for more than a second
+            using (var idle = new TcpClient("127.0.0.1", 3403))
+            {
+                Thread.Sleep(1000);
+                idle.GetStream().Write(line, 0, line.Length);
+                Assert.Equal("PLATE:XY987;", Collect(decoded, 1)[0].StringResult);
+            }
+            Assert.Equal(0, text.Stop());
+        }
     }
 }

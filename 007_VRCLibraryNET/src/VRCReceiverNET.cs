@@ -66,7 +66,7 @@ namespace VRCLibrary.NET
         #region CLASS DATA
         private String localIP;
         private ushort localPort;
-        private ushort timeoutMs;
+        private int timeoutMs;
 
         private ReceiverProtocol _protocol;
 
@@ -85,9 +85,8 @@ namespace VRCLibrary.NET
         {
             this.localIP = localIP;
             this.localPort = localPort;
-            // The cast to ushort keeps only the low 16 bits, so 70000 becomes 4464. The STANDARD
-            // receiver below gets the int value unchanged.
-            this.timeoutMs = (ushort)timeoutMs;
+            // Both receivers get the int value unchanged.
+            this.timeoutMs = timeoutMs;
 
             this._protocol = protocol;
             this._encoding = encoding;
@@ -206,6 +205,14 @@ namespace VRCLibrary.NET
             }
             catch
             {
+                // A failed accept on a listener still open is skipped and accept re-armed;
+                // otherwise the listener was stopped.
+                Socket open = this.listener;
+                if (open != null)
+                {
+                    try { open.BeginAccept(new AsyncCallback(OnConnectRequest), open); return; }
+                    catch { }
+                }
                 //is stopped?
                 OnServerStopped(new EventArgs());
             }
@@ -226,9 +233,8 @@ namespace VRCLibrary.NET
 
             try
             {
-                // The timeout arrives as an int but is stored as ushort, so values above 65535
-                // wrap. The result is used here in milliseconds, and a value of 0 means Receive
-                // never times out.
+                // The timeout is used here in milliseconds, and a value of 0 means Receive never
+                // times out.
                 sockClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, (int)timeoutMs);
 
                 while (true)
@@ -255,9 +261,10 @@ namespace VRCLibrary.NET
             }
             catch
             {
-                // Shutdown can itself throw on a socket that is already reset, which would skip
-                // Close and escape this thread.
-                sockClient.Shutdown(SocketShutdown.Both);
+                // Shutdown can itself throw on a socket that is already reset; Close still runs
+                // and nothing escapes this thread.
+                try { sockClient.Shutdown(SocketShutdown.Both); }
+                catch { }
                 sockClient.Close();
             }
         }

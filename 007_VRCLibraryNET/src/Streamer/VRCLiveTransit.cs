@@ -169,6 +169,9 @@ namespace VRCLibrary.NET.Streamer
                 ec = BufferInterface.Interpreter_GetString(out this.NetbiosName, 12008, frame_buffer, enc_utf8);
                 ec = BufferInterface.Interpreter_GetDateTime(out timestamp, 2001, frame_buffer);
                 if (ec == ErrorCodes.VRC_OK) _timestamp = timestamp;
+                Bitmap image;
+                ec = BufferInterface.Interpreter_GetImage(out image, 2000, frame_buffer);
+                if (ec == ErrorCodes.VRC_OK) _image = image;
             }
         }
         #endregion
