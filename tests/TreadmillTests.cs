@@ -67,6 +67,9 @@ namespace Vision.Tests
 
             Assert.False(compiler.CompileAndRun("throw new Exception(\"boom\");"));
             Assert.False(compiler.CompileAndRun(""));
+            Assert.False(compiler.CompileAndRun("return false;"));
+            // a script that cancels itself has run as it should
+            Assert.True(compiler.CompileAndRun("throw new OperationCanceledException();"));
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Treadmill.Models
         /// </summary>
         const string SUFFIX = "return true;}}}";
 
-        const int OperationCanceledHResult = -2146233040;
+        const int OperationCanceledHResult = -2146233029;
 
         public List<CompilerError> CompilationErrors
         {
@@ -108,16 +108,15 @@ namespace Treadmill.Models
                 Exceptions.ThrowOnEmptyString(code, "no script content");
                 var assembly = Compile(code);
                 Exceptions.ThrowOnNull(assembly, "failed to create assembly: ");
-                // RunScript always returns true, so failures inside a script surface only as
-                // exceptions caught below, not as a false result.
+                // A script that returns false, or throws, fails the run.
                 Exceptions.ThrowOnFalse(RunScript(assembly, argument), "failed to run assembly: ");
                 return true;
             }
             catch (Exception ex)
             {
                 // This HResult is the one carried by OperationCanceledException; a script that
-                // stops by cancelling counts as a successful run.
-                if (ex.HResult == OperationCanceledHResult)
+                // stops by cancelling, or is aborted by Stop, counts as a successful run.
+                if (ex.HResult == OperationCanceledHResult || ex is System.Threading.ThreadAbortException)
                     return true;
 
                 return TraceX.ReturnFalse("Failed to CompileAndRun: " + ex.Message);
@@ -131,6 +130,7 @@ namespace Treadmill.Models
         /// <param name="argument">function argument</param>
         public bool RunScript(Assembly script, object argument = null)
         {
+            bool result = true;
             Type[] types = script.GetExportedTypes();
             foreach (Type t in types)
             {
@@ -146,19 +146,20 @@ namespace Treadmill.Models
                             constructor.IsPublic)
                         {
                             // Every exported IScript type in the assembly runs, each getting the
-                            // same argument object; the wrapper above produces exactly one.
+                            // same argument object; the wrapper above produces exactly one. The
+                            // run fails when any of them returns false.
                             var obj = constructor.Invoke(null) as IScript;
                             if (obj != null)
                             {
                                 obj.Argument = argument;
-                                obj.RunScript();
+                                result &= obj.RunScript();
                             }
                         }
                     }
                 }
             }
 
-            return true;
+            return result;
         }
     }
 }

@@ -529,8 +529,8 @@ namespace Treadmill.Models
             {
                 var dump = GetDumpString(dumpObject);
 
-                // Uses the dispatcher of the calling thread, not the application dispatcher.
-                Dispatcher.CurrentDispatcher.Invoke(() =>
+                // The bound property is set on the UI thread, as in the other calls from scripts.
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     Dump = dump;
                 });
@@ -566,16 +566,17 @@ namespace Treadmill.Models
         {
             try
             {
-                var client = new System.Net.Sockets.UdpClient();
+                using (var client = new System.Net.Sockets.UdpClient())
+                {
+                    var endPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(ip), port);
 
-                var endPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(ip), port);
+                    client.Connect(endPoint);
 
-                client.Connect(endPoint);
+                    // ASCII encoding turns non-ASCII characters into '?'.
+                    var data = System.Text.Encoding.ASCII.GetBytes(message);
 
-                // ASCII encoding turns non-ASCII characters into '?'.
-                var data = System.Text.Encoding.ASCII.GetBytes(message);
-
-                client.Send(data, data.Length);
+                    client.Send(data, data.Length);
+                }
 
                 return true;
             }
@@ -870,8 +871,6 @@ namespace Treadmill.Models
 
                 thread.Priority = ThreadPriority.BelowNormal;
 
-                thread.Start(result);
-
                 // Set back to false by StopScript.
                 AppModel.Inst.SuppressMessages = true;
 
@@ -880,6 +879,9 @@ namespace Treadmill.Models
                 ExecutingScript = script;
 
                 ExecutingScriptFile = ScriptFileName;
+
+                // Started once the run's state is set, so the script's first traces are kept.
+                thread.Start(result);
 
                 return true;
             }
@@ -1135,8 +1137,7 @@ namespace Treadmill.Models
                     {
                         Inst.SuiteIndex = 0;
 
-                        // Writes the field directly, so no change notification is raised here.
-                        Inst.progressValue = 0;
+                        Inst.ProgressValue = 0;
                     }
                 });
             }
@@ -1276,12 +1277,15 @@ namespace Treadmill.Models
                 var index = 0;
                 while(index < millseconds)
                 {
-                    Thread.Sleep(500);
+                    // The last step sleeps only what is left.
+                    var step = Math.Min(500, millseconds - index);
 
-                    index += 500;
+                    Thread.Sleep(step);
 
-                    // Integer math. For 1200 ms the steps give 41, 83 and 125, and about 1500 ms
-                    // are slept in total. 100 * index overflows int above roughly 21 million ms.
+                    index += step;
+
+                    // Integer math. For 1200 ms the steps give 41, 83 and 100, and 1200 ms are
+                    // slept in total. 100 * index overflows int above roughly 21 million ms.
                     var percentage = 100 * index / millseconds;
                     
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>

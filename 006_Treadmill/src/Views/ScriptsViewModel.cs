@@ -624,11 +624,11 @@ namespace Treadmill.Views
                         ManagedMemory = (int)(memory / 1024 / 1024);
                         //show private memory
                         var processName = Process.GetCurrentProcess().ProcessName;
-                        // A new counter is opened on every tick and never disposed. The lookup by
-                        // process name picks the first instance when several processes share that
-                        // name.
-                        var ramCounter = new PerformanceCounter("Process", "Working Set - Private", processName);
-                        MemoryUsage = (int)(ramCounter.RawValue / 1024 / 1024);
+                        // A new counter is opened on every tick and disposed after it is read. The
+                        // lookup by process name picks the first instance when several processes
+                        // share that name.
+                        using (var ramCounter = new PerformanceCounter("Process", "Working Set - Private", processName))
+                            MemoryUsage = (int)(ramCounter.RawValue / 1024 / 1024);
                         // The capped value stays at or below 1000 MB, which keeps a bound display
                         // in range.
                         MemoryUsageLimited = Math.Min(MemoryUsage, 1000);
@@ -875,9 +875,10 @@ namespace Treadmill.Views
         {
             try
             {
-                // The editor is cleared first, so a cancelled Save As still leaves an empty
-                // editor, while the old file name stays in the model.
+                // The editor and the file name are cleared first, so after a cancelled Save As
+                // the new script is not saved over the old file.
                 ScriptText = string.Empty;
+                ScriptsModel.Inst.ScriptFileName = null;
                 HandleSaveAs();
 
 
@@ -934,8 +935,9 @@ namespace Treadmill.Views
                     e.Effects = DragDropEffects.Copy;
                     var formats = e.Data.GetFormats();
                     // Only the first data format offered is read. If that format is not a string,
-                    // text is null and the insert that follows throws out of the handler.
+                    // there is no text and nothing is inserted.
                     var text = e.Data.GetData(formats[0]) as string;
+                    if (text == null) return;
                     Editor.Document.Insert(offset, text);
                     e.Handled = true;
                 };
@@ -1346,8 +1348,8 @@ namespace Treadmill.Views
                 entry.Managed = (int)(memory / 1024 / 1024);
                 // Check Unmanaged Memory Usage
                 var processName = Process.GetCurrentProcess().ProcessName;
-                var ramCounter = new PerformanceCounter("Process", "Working Set - Private", processName);
-                entry.Unmanaged = (int)(ramCounter.RawValue / 1024 / 1024);
+                using (var ramCounter = new PerformanceCounter("Process", "Working Set - Private", processName))
+                    entry.Unmanaged = (int)(ramCounter.RawValue / 1024 / 1024);
 
                 MemoryData.Add(entry);
 
