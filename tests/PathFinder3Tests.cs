@@ -84,6 +84,18 @@ namespace Vision.Tests
         }
 
         [Fact]
+        public void TheFactoryTabHasItsFieldsForAConfigurationReadBeforeItShows()
+        {
+            Select(Found(DeviceFixture.Core));
+            var tab = new PathFinder3.Views.Tasks.FactoryTaskViewModel();
+            Assert.True(tab.Loaded());
+            tab.Allows["BoardSerial"].Value = true;
+            // coming back to the tab keeps what the operator checked
+            Assert.True(tab.Loaded());
+            Assert.True(tab.Allows["BoardSerial"].Value);
+        }
+
+        [Fact]
         public void NetworksOfTheCheckedDevicesAreNumberedFromTheBaseIp()
         {
             foreach (var d in Model.Devices) d.Selected = false;

@@ -282,15 +282,16 @@ namespace PathFinder3.Models
                 Exceptions.ThrowOnEmptyString(json, "no settings data");
 
                 // Deserialize
-                Config = new JavaScriptSerializer().Deserialize(json, typeof(ConfigData)) as ConfigData;
+                var config = new JavaScriptSerializer().Deserialize(json, typeof(ConfigData)) as ConfigData;
 
                 // Mod for display
-                Config.Device.MacAddress = string.Empty;
-                Config.Device.Ip = Path.GetFileName(fileName);
-                Config.Device.ConfigFile = true;
+                config.Device.MacAddress = string.Empty;
+                config.Device.Ip = Path.GetFileName(fileName);
+                config.Device.ConfigFile = true;
 
                 // Only reached after deserializing and the display edits succeed. A failed load
-                // leaves CanUpdate unchanged.
+                // leaves Config and CanUpdate unchanged.
+                Config = config;
                 CanUpdate = true;
                 return true;
             }

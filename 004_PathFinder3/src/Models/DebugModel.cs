@@ -242,8 +242,8 @@ namespace PathFinder3.Models
                         {
                             int number;
                             // Every "F0" is removed before parsing. An unparsable rest gives 0.
-                            // E.g. "F05" gives "F06", "F09" gives "F010", and "X" gives "F01".
-                            int.TryParse((val as string).Replace("F0", string.Empty), out number);
+                            // E.g. "F05" gives "F06", "F09" gives "F010", and "X" or null gives "F01".
+                            int.TryParse((val as string ?? string.Empty).Replace("F0", string.Empty), out number);
                             val = "F0" + (number + 1);
                         }
 

@@ -89,7 +89,7 @@ namespace PathFinder3.Views.Tasks
         }
 
         /// <summary>
-        /// Fills head 0 and, for text longer than 27 characters, head 1 from fixed positions in
+        /// Fills head 0 and, for text of 40 characters or more, head 1 from fixed positions in
         /// BarcodeRead, and checks the flag of each field written. Fields are written one by one,
         /// so a parse failure part-way leaves the earlier fields and their flags set. Returns false
         /// on any failure.
@@ -188,8 +188,8 @@ namespace PathFinder3.Views.Tasks
                 #region Head 1 : : : : : : : : : : : : : : : : : : : : : : : : : :
 
                 // The second head sits at the same relative offsets as the first, 17 characters
-                // further on.
-                if (BarcodeRead.Length > 27)
+                // further on, and needs the whole 40 characters.
+                if (BarcodeRead.Length >= 40)
                 {
                     head_type = BarcodeRead.Substring(23, 6);
                     Model.Config.Factory.Heads[1].HeadType = head_type;
@@ -266,7 +266,10 @@ namespace PathFinder3.Views.Tasks
                 Model.PropertyChanged -= Model_PropertyChanged;
                 Model.PropertyChanged += Model_PropertyChanged;
 
-                HandleConfigData();
+                // A configuration read before the first load has no flags yet; later loads keep
+                // the flags, which follow every Config change.
+                if (Allows == null)
+                    HandleConfigData();
 
                 return true;
             }

@@ -378,8 +378,14 @@ namespace PathFinder3.Views.Tasks
 
                 // text
 
+                // With no file, the text of the last one is cleared.
                 if (DevicesModel.SelectedFile == null)
+                {
+                    FileTextBox.TextChanged -= FileTextBox_TextChanged;
+                    paragraph.Inlines.Clear();
+                    FileTextBox.TextChanged += FileTextBox_TextChanged;
                     return true;
+                }
 
                 // TextChanged is detached while the content is replaced, so the reload does not
                 // mark the file as modified.

@@ -124,6 +124,9 @@ namespace PathFinder3.Views.Tasks
                 // Every action stays disabled while the device list is null or empty.
                 if (DevicesModel.Inst.Devices == null || DevicesModel.Inst.Devices.Count == 0)
                     return false;
+                // The web pages are those of the selected device.
+                if (arg == "OpenWebPages" && Model.SelectedDevice == null)
+                    return false;
                 return true;
             }
             catch (Exception ex)

@@ -370,6 +370,11 @@ namespace PathFinder3.Views.Tasks
         {
             try
             {
+                // Another screen's confirmation is none of this screen's business.
+                if (ApplicationModel.Inst.ConfirmationContext != CONFIRMATION_CONTEXT &&
+                    ApplicationModel.Inst.ConfirmationContext != CONFIRMATION_CONTEXT_CHECKED)
+                    return true;
+
                 // Without a network nothing is updated; the exception is caught and false is
                 // returned.
                 Exceptions.ThrowOnNull(Model.SelectedNetwork, "no selected network");
