@@ -937,7 +937,7 @@ namespace Treadmill.Models
 
                 Exceptions.ThrowOnNull(result, "no assembly");
 
-                Inst.Compiler.RunScript(result, null);
+                Exceptions.ThrowOnFalse(Inst.Compiler.RunScript(result, null), "the script returned false");
 
                 return;
             }
