@@ -175,6 +175,9 @@ namespace Vision.Tests
             var line = Collect(decoded, 1)[0];
             Assert.Null(line.StandardResult);
             Assert.StartsWith("PLATE:AB123CD;SERIAL:2001;", line.StringResult);
+            // lets the receiver re-arm accept first: under Mono an accept armed while its listener
+            // closes can be lost, and with it the stop event
+            Thread.Sleep(200);
             Assert.Equal(0, text.Stop());
             Assert.True(stopped.Wait(5000));
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 3402));
