@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.IO;
 using System.Diagnostics;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace Ralvinex.Tracer
 {
@@ -23,7 +22,7 @@ namespace Ralvinex.Tracer
         public static bool bUseUdp = true;
         public static bool bWriteTraces = true;
         public static string sTraceFile = null;
-        static object o = new object();
+        static object syncRoot = new object();
         private static Socket soc = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         private static IPAddress ipRemoteLogger = IPAddress.Loopback;
         /// <summary>
@@ -40,14 +39,11 @@ namespace Ralvinex.Tracer
                 {
                     ipRemoteLogger = System.Net.IPAddress.Parse(value);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ProjectData.SetProjectError(ex);
-                    Exception exception1 = ex;
                     // An unparsable address is stored as IPAddress.None rather than keeping the
                     // previous value.
                     ipRemoteLogger = IPAddress.None;
-                    ProjectData.ClearProjectError();
                 }
             }
         }
@@ -59,16 +55,9 @@ namespace Ralvinex.Tracer
             }
             set
             {
-                object obj = o;
-                ObjectFlowControl.CheckForSyncLockOnValueType(obj);
-                System.Threading.Monitor.Enter(obj);
-                try
+                lock (syncRoot)
                 {
                     sTraceFile = value;
-                }
-                finally
-                {
-                    System.Threading.Monitor.Exit(obj);
                 }
             }
         }
@@ -77,41 +66,22 @@ namespace Ralvinex.Tracer
         {
             // Day and month are not padded but the time parts are, so 5 March 09:07:02 gives "5/3
             // 09:07:02".
-            DateTime time = System.DateTime.Now;
-            string format = "{0}/{1} {2}:{3}:{4}";
-            int num2;
-            int num3;
-            int num4;
-            object[] args = new object[5];
-            args[0] = time.Day;
-            args[1] = time.Month;
-            object[] objArray2 = args;
-            num2 = time.Hour;
-            objArray2[2] = num2.ToString("d2");
-            object[] objArray3 = args;
-            num3 = time.Minute;
-            objArray3[3] = num3.ToString("d2");
-            object[] objArray4 = args;
-            num4 = time.Second;
-            objArray4[4] = num4.ToString("d2");
-            string result = string.Format(format, args);
-            return result;
+            DateTime time = DateTime.Now;
+            return string.Format("{0}/{1} {2}:{3}:{4}", time.Day, time.Month, time.Hour.ToString("d2"),
+                time.Minute.ToString("d2"), time.Second.ToString("d2"));
         }
 
         private static string GetTraceString(string sTrace, StackFrame callStack, int nSeverity)
         {
-            if ((sTrace == null))
+            if (sTrace == null)
             {
                 return "";
             }
-            string name = "(unknown)";
-            string fileName = "(unknown)";
-            var method = callStack.GetMethod();
-            name = method.Name;
+            string name = callStack.GetMethod().Name;
             // GetFileName is null when no symbol file is present; the "file;line" form is only
             // built when it is not.
-            fileName = callStack.GetFileName();
-            if ((fileName != null))
+            string fileName = callStack.GetFileName();
+            if (fileName != null)
             {
                 int fileLineNumber = callStack.GetFileLineNumber();
                 fileName = fileName + ";" + fileLineNumber;
@@ -124,8 +94,8 @@ namespace Ralvinex.Tracer
             s = s + sTrace + sSep;
             // Thread.Name is null for unnamed threads, which concatenates as nothing and leaves an
             // empty field.
-            s = s + (System.Threading.Thread.CurrentThread.Name + sSep);
-            s = s + ((nSeverity).ToString() + sSep);
+            s = s + System.Threading.Thread.CurrentThread.Name + sSep;
+            s = s + nSeverity + sSep;
             // The record ends with a doubled separator, e.g. "$5/3 09:07:02$a.cs;12$Run$text$$1$$"
             // for an unnamed thread at severity 1.
             s = s + sSep;
@@ -134,9 +104,7 @@ namespace Ralvinex.Tracer
 
         private static bool SendUdp(string sTrace, bool bRemote)
         {
-            var v = new byte[256 + 1];
-            var endPoint = new IPEndPoint(IPAddress.Loopback, 33333);
-            var iep = endPoint;
+            var iep = new IPEndPoint(IPAddress.Loopback, 33333);
             // ASCII turns characters outside 0 to 127 into '?'.
             var data = Encoding.ASCII.GetBytes(sTrace);
             // Every message goes to loopback port 33333; the remote copy is sent in addition, not
@@ -146,20 +114,14 @@ namespace Ralvinex.Tracer
             // copy is sent.
             if (bRemote && !IPAddress.None.Equals(ipRemoteLogger))
             {
-                var endp = new IPEndPoint(ipRemoteLogger, 33333);
-                var iep2 = endp;
-                soc.SendTo(data, iep2);
+                soc.SendTo(data, new IPEndPoint(ipRemoteLogger, 33333));
             }
             return true;
         }
 
         public static bool RenameTraceFile(string sFilename)
         {
-            bool result;
-            object obj = o;
-            ObjectFlowControl.CheckForSyncLockOnValueType(obj);
-            System.Threading.Monitor.Enter(obj);
-            try
+            lock (syncRoot)
             {
                 try
                 {
@@ -168,21 +130,14 @@ namespace Ralvinex.Tracer
                     // that path unless TraceFile is also set.
                     File.Move(sTraceFile, sFilename);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ProjectData.SetProjectError(ex);
-                    ProjectData.ClearProjectError();
                     // Any failure, including a null sTraceFile, gives false instead of an
                     // exception.
                     return false;
                 }
-                result = true;
+                return true;
             }
-            finally
-            {
-                System.Threading.Monitor.Exit(obj);
-            }
-            return result;
         }
 
         public static bool ReturnFalse(string sTrace, int nFlags)
@@ -291,20 +246,17 @@ namespace Ralvinex.Tracer
 
         public static void TraceWarning(string sTrace)
         {
-            Write(sTrace, 2, 0);
+            Write(sTrace, FLAG_WARNING, 0);
         }
 
         public static void TraceWarning(string sTrace, int nStack)
         {
-            Write(sTrace, 2, nStack);
+            Write(sTrace, FLAG_WARNING, nStack);
         }
 
         public static void Write(string sTrace, int nFlags, int nStack, bool bRemote = false)
         {
-            object obj = o;
-            ObjectFlowControl.CheckForSyncLockOnValueType(obj);
-            System.Threading.Monitor.Enter(obj);
-            try
+            lock (syncRoot)
             {
                 // Cut to 255 characters before the bWriteTraces check, so even disabled calls pay
                 // for it; a null message is kept and later becomes an empty string.
@@ -323,7 +275,7 @@ namespace Ralvinex.Tracer
                     AddMessage(sTr, 5);
                 if (bUseUdp)
                     SendUdp(sTr, bRemote);
-                if ((sTraceFile != null))
+                if (sTraceFile != null)
                 {
                     try
                     {
@@ -337,20 +289,12 @@ namespace Ralvinex.Tracer
                             sw.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        ProjectData.SetProjectError(ex);
-                        Exception exception1 = ex;
-                        ProjectData.ClearProjectError();
                         return;
                     }
                 }
             }
-            finally
-            {
-                System.Threading.Monitor.Exit(o);
-            }
-
         }
     }
 
