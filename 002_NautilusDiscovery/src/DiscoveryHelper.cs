@@ -388,8 +388,7 @@ namespace NautilusDiscovery
                  */
                 filter = new Wrapper_MidedorClient_struct.DiscoveyFilter_T[1];
                 // A single filter keeps only devices whose application name matches "Core".
-                filter[0].filter = (int)
-                    Wrapper_MidedorClient_struct.DiscoveryFilter_E.DISCOVERY_FILTER_APP_NAME;
+                filter[0].filter = (int)Wrapper_MidedorClient_struct.DiscoveryFilter_E.DISCOVERY_FILTER_APP_NAME;
                 filter[0].string_value = DEFAULT_CORE_NAME;
            
                 // OnDiscovery stays true for the whole blocking call and is cleared on both
@@ -464,7 +463,7 @@ namespace NautilusDiscovery
                         // and the whole discovery returns null.
                         for (int ApplicationIdx = 0; ApplicationIdx < devices[idx].ApplicationCount; ApplicationIdx++)
                         {
-                            dev.ApplicationName[ApplicationIdx] = ((Wrapper_MidedorClient_struct.AppDesc_T)devices[idx].ApplicationName[ApplicationIdx]);
+                            dev.ApplicationName[ApplicationIdx] = devices[idx].ApplicationName[ApplicationIdx];
                         }
 
                         // evita device doppioni

@@ -68,7 +68,7 @@ namespace NautilusDiscovery
             MACAddress = String.Empty;
             NetBiosName = String.Empty;
             // Fixed at 10 slots; ParseDiscoveryDevices indexes into it up to ApplicationCount.
-            ApplicationName = new Wrapper_MidedorClient_struct.AppDesc_T[10];
+            ApplicationName = new Wrapper_MidedorClient_struct.AppDesc_T[Wrapper_MidedorClient_struct.MAX_APP_PER_DEVICE];
             MachineCode = 0;
             DeviceCode = String.Empty;
             SerialNumber = 0;

@@ -384,15 +384,15 @@ namespace NautilusDiscovery
             // application is described.
             if (dev.ApplicationCount == 0) return "";
             return dev.ApplicationName[0].ApplicationName + " - [" +
-            ((dev.ApplicationName[0].AppStatus == (Wrapper_MidedorClient_struct.AppStatus_E)Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_RESTARTING)
+            ((dev.ApplicationName[0].AppStatus == Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_RESTARTING)
             ? "RESTARTING" :
-                (dev.ApplicationName[0].AppStatus == (Wrapper_MidedorClient_struct.AppStatus_E)Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_RUN)
+                (dev.ApplicationName[0].AppStatus == Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_RUN)
                 ? "RUN" :
-                    (dev.ApplicationName[0].AppStatus == (Wrapper_MidedorClient_struct.AppStatus_E)Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_INIT)
+                    (dev.ApplicationName[0].AppStatus == Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_INIT)
                     ? "INITIALIZING" :
-                        (dev.ApplicationName[0].AppStatus == (Wrapper_MidedorClient_struct.AppStatus_E)Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_INIT_FAILED)
+                        (dev.ApplicationName[0].AppStatus == Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_INIT_FAILED)
                         ? "INITIALIZATION FAILED" :
-                            (dev.ApplicationName[0].AppStatus == (Wrapper_MidedorClient_struct.AppStatus_E)Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_NOT_RUNNING)
+                            (dev.ApplicationName[0].AppStatus == Wrapper_MidedorClient_struct.AppStatus_E.APP_STATUS_NOT_RUNNING)
                             ? "NOT RUNNING" : "UNKNOWN")
                             + "]";
         }
