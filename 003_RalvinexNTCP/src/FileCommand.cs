@@ -10,9 +10,6 @@ namespace Ralvinex.NTCP
     /// </remarks>
     public class FileCommand : AbstractNtcpCommand
     {
-        /// <summary>
-        /// The command code is 0xEE1F even though the file name says 0xEE20.
-        /// </summary>
         public override int GetCommandCode()
         {
             return 0xEE1F; // 60959

@@ -2,9 +2,6 @@ using System.IO;
 
 namespace Ralvinex.NTCP
 {
-    /// <summary>
-    /// The command code is 0xEE22 even though the file name says 0xEE23.
-    /// </summary>
     public class HalconCommand : AbstractNtcpCommand
     {
         public enum Operations

@@ -91,8 +91,7 @@ namespace Ralvinex.NTCP
     }
     
     /// <summary>
-    /// The command code is 0xEE1E even though the file name says 0xEE1f, and the device matches on
-    /// the returned value.
+    /// The device matches on the returned value.
     /// </summary>
     public override int GetCommandCode()
     {

@@ -7,9 +7,6 @@ namespace Ralvinex.NTCP
     ///</remarks>
     public class LicenceCommand : AbstractNtcpCommand
     {
-        /// <summary>
-        /// The command code is 0xEE20 even though the file name says 0xEE21.
-        /// </summary>
         public override int GetCommandCode()
         {
             return 0xEE20; // 60960

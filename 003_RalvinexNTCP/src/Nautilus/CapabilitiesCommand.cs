@@ -13,9 +13,6 @@ namespace Ralvinex.NTCP.Nautilus
             this.BufferSize = 5242880; 
         }
 
-        /// <summary>
-        /// The command code is 0x30000 even though the file name says 0xF000.
-        /// </summary>
         public override int GetCommandCode()
         {
             return 0x30000; // 196608

@@ -5,10 +5,6 @@ namespace Ralvinex.NTCP.Nautilus
 {
     public class CompileCommand : AbstractNtcpCommand
     {
-        /// <summary>
-        /// The code is 0x30003, the same number as in the DebugCommand file name, but DebugCommand
-        /// itself returns 0x30007.
-        /// </summary>
         public override int GetCommandCode()
         {
             return 0x30003; // 196611

@@ -6,8 +6,7 @@ namespace Ralvinex.NTCP.Nautilus
     public class FakeCommand : AbstractNtcpCommand
     {
 	  /// <summary>
-	  /// The command code is 0x30015 even though the file name says 0xF00E. The command has no
-	  /// fields, so only this code goes on the wire.
+	  /// The command has no fields, so only its code goes on the wire.
 	  /// </summary>
 	  public override int GetCommandCode()
 	  {

@@ -4,9 +4,6 @@ namespace Ralvinex.NTCP.Nautilus
 {
     public class LogCommand : AbstractNtcpCommand
     {
-	  /// <summary>
-	  /// The command code is 0x30006 even though the file name says 0xF002.
-	  /// </summary>
 	  public override int GetCommandCode()
 	  {
 		return 0x30006; // 196614

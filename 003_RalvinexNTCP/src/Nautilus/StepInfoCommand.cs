@@ -2,9 +2,6 @@ namespace Ralvinex.NTCP.Nautilus
 {
     public class StepInfoCommand : AbstractNtcpCommand
     {
-		/// <summary>
-		/// The command code is 0x3000C even though the file name says 0xF00C.
-		/// </summary>
 		public override int GetCommandCode()
 		{
 			return 0x3000C; // 196620

@@ -5,9 +5,6 @@ namespace Ralvinex.NTCP.Nautilus
 {
     public class StatusCommand : AbstractNtcpCommand
     {
-	 /// <summary>
-	 /// The command code is 0x30004 even though the file name says 0xF004.
-	 /// </summary>
 	 public override int GetCommandCode()
 	 {
 		return 0x30004; // 196612

@@ -6,9 +6,6 @@ namespace Ralvinex.NTCP.Nautilus
   /// </remarks>
     public class LiveCommand : AbstractNtcpCommand
     {
-	  /// <summary>
-	  /// The command code is 0x30008 even though the file name says 0xF008.
-	  /// </summary>
 	  public override int GetCommandCode()
 	  {
 		return 0x30008;// 196616

@@ -9,9 +9,6 @@ namespace Ralvinex.NTCP.Nautilus
     ///</remarks>
     public class ImagesBufferCommand	: AbstractNtcpCommand
     {
-	/// <summary>
-	/// The command code is 0x30009 even though the file name says 0xF011.
-	/// </summary>
 	public override int GetCommandCode()
 	{
 		return 0x30009; // 196617

@@ -6,9 +6,6 @@ namespace Ralvinex.NTCP.Nautilus
     public class ReadImageCommand : AbstractNtcpCommand
     {
 
-        /// <summary>
-        /// The command code is 0x30005 even though the file name says 0xF005.
-        /// </summary>
         public override int GetCommandCode()
         {
             return 0x30005;  // 196613

@@ -2,9 +2,6 @@ namespace Ralvinex.NTCP.Nautilus
 {
     public class ProgramCommand : AbstractNtcpCommand
     {
-	  /// <summary>
-	  /// The command code is 0x30001 even though the file name says 0xF001.
-	  /// </summary>
 	  public override int GetCommandCode()
 	  {
 		return 0x30001; //196609
