@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native CommunicationMaster library that 003_RalvinexNTCP imports as
+ * Stand-in for the native CommunicationMaster library that Ralvinex.NTCP imports as
  * "CommunicationMaster.dll" (built here as libCommunicationMaster.so).
  * Only the entry points 003 declares, with its C# signatures (Cdecl, strings as UTF-8, bool as int).
  *
