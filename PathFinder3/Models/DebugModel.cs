@@ -141,7 +141,7 @@ namespace PathFinder3.Models
 
                     // Dump
                     case 3:
-                        factoryDo(i);
+                        FactoryDo(i);
                         break;
                 }
                 // Zero-based and set after the step, so a 10-iteration run ends showing 9.
@@ -152,7 +152,7 @@ namespace PathFinder3.Models
         /// <summary>
         /// Do a single iteration (factory assume selected)
         /// </summary>
-        private bool factoryDo(int iteration)
+        private bool FactoryDo(int iteration)
         {
             // The update is waited on, so one iteration's push finishes before the next starts.
             try
