@@ -173,11 +173,11 @@ namespace PathFinderSDK.Data
 
     public class BoolField : ModelBase
     {
-        private bool value2;
+        private bool boolValue;
         public bool Value
         {
-            get { return value2; }
-            set { value2 = value;
+            get { return boolValue; }
+            set { boolValue = value;
                 NotifyPropertyChanged("Value"); }
         }
 
