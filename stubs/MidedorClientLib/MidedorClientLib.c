@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native MidedorClientLib that NautilusDiscovery and 005_PathFinderSDK import
+ * Stand-in for the native MidedorClientLib that NautilusDiscovery and PathFinderSDK import
  * as "MidedorClientLib.dll" (built here as libMidedorClientLib.so): discovery, open by IP or by
  * MAC, device info, set interface, set factory parameters, reboot and firmware update, with the
  * entry points and Pack=1 structures of 002's Wrapper_MidedorClient.
