@@ -1,5 +1,5 @@
 // Stand-in for the VRC device SDK (ntcpsdk.NET / VRC): result, command and field codes. Where
-// 007_VRCLibraryNET uses a literal for the same thing, the constant here has that value.
+// VRCLibrary.NET uses a literal for the same thing, the constant here has that value.
 namespace ntcpsdk.NET
 {
     public static class Constants

@@ -1,4 +1,4 @@
-// Stand-in for the VRC device SDK (ntcpsdk.NET / VRC): the data classes 007_VRCLibraryNET fills.
+// Stand-in for the VRC device SDK (ntcpsdk.NET / VRC): the data classes VRCLibrary.NET fills.
 // Members it passes as out/ref are fields.
 using System;
 
