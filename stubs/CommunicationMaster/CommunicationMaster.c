@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native CommunicationMaster library that Ralvinex.NTCP imports as
  * "CommunicationMaster.dll" (built here as libCommunicationMaster.so).
- * Only the entry points 003 declares, with its C# signatures (Cdecl, strings as UTF-8, bool as int).
+ * Only the entry points Ralvinex.NTCP declares, with its C# signatures (Cdecl, strings as UTF-8, bool as int).
  *
  * A message is kept in its wire form, one growable block:
  *   header  int32 total size, int32 command code, uint32 var-field mask, uint32 var fields[6]

@@ -2,7 +2,7 @@
  * Stand-in for the native MidedorClientLib that NautilusDiscovery and PathFinderSDK import
  * as "MidedorClientLib.dll" (built here as libMidedorClientLib.so): discovery, open by IP or by
  * MAC, device info, set interface, set factory parameters, reboot and firmware update, with the
- * entry points and Pack=1 structures of 002's Wrapper_MidedorClient.
+ * entry points and Pack=1 structures of NautilusDiscovery's Wrapper_MidedorClient.
  *
  * It talks to the device stand-in (stubs/NautilusDevice) in plain text: a message is "key=value"
  * lines ended by an empty line, the first line being the command; "data_size=N" is followed by N
