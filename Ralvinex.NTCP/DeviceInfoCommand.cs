@@ -9,7 +9,7 @@ namespace Ralvinex.NTCP {
 		/// Get command code
 		/// </summary>
 		/// <returns></returns>
-		public override int GetCommandCode() { return 0xEE1D; } // 60957
+		public override int GetCommandCode() { return (int)NtcpCommands.DEVICE_INFO; }
 
 		/// <summary>
 		/// Board code

@@ -12,7 +12,7 @@ namespace Ralvinex.NTCP
     {
         public override int GetCommandCode()
         {
-            return 0xEE1F; // 60959
+            return (int)NtcpCommands.FILE;
         }
         
     	/// <summary>

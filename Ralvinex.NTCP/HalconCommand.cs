@@ -33,7 +33,7 @@ namespace Ralvinex.NTCP
         }
         public override int GetCommandCode()
         {
-            return 0xEE22; // 60962
+            return (int)NtcpCommands.HALCON;
         }
 
       [ NtcpRequest(Parameters.OPERATION) ]

@@ -95,7 +95,7 @@ namespace Ralvinex.NTCP
     /// </summary>
     public override int GetCommandCode()
     {
-      return 0xEE1E; // 60958
+      return (int)NtcpCommands.IMAGE_PARAMETERS;
     }
     
     /// <summary>

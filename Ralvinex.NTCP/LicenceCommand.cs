@@ -9,7 +9,7 @@ namespace Ralvinex.NTCP
     {
         public override int GetCommandCode()
         {
-            return 0xEE20; // 60960
+            return (int)NtcpCommands.LICENCE;
         }
         
         /// <summary>

@@ -10,7 +10,7 @@ namespace Ralvinex.NTCP
     {
         public override int GetCommandCode()
         {
-            return 0xEE21; // 60961
+            return (int)NtcpCommands.LICENSE;
         }
         
     	/// <summary>

@@ -43,20 +43,20 @@ namespace Ralvinex.NTCP
         static NtcpHost()
         {
             string path = System.Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
-            string pathProcess_x86 = string.Empty;
+            string pathProcessFolder = string.Empty;
             if (IntPtr.Size == 4) //this process is 32 bits
             {
-                pathProcess_x86 = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x86");
+                pathProcessFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x86");
             }
             else if (IntPtr.Size == 8) //this process is 64 bits
             {
-                pathProcess_x86 = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64"); ;
+                pathProcessFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64");
             }
 
 
-            if (!string.IsNullOrEmpty(pathProcess_x86) && path.IndexOf(pathProcess_x86) < 0)
+            if (!string.IsNullOrEmpty(pathProcessFolder) && path.IndexOf(pathProcessFolder) < 0)
             {
-                System.Environment.SetEnvironmentVariable("PATH", path + ";" + pathProcess_x86);
+                System.Environment.SetEnvironmentVariable("PATH", path + ";" + pathProcessFolder);
             }
         }
 

@@ -18,7 +18,7 @@ namespace Ralvinex.NTCP {
 		/// Get command code
 		/// </summary>
 		/// <returns></returns>
-		public override int GetCommandCode() { return 0xEE1C; } // 60956
+		public override int GetCommandCode() { return (int)NtcpCommands.PING; }
 
         /// <summary>
         /// Command length

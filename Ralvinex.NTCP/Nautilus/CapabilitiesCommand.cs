@@ -15,7 +15,7 @@ namespace Ralvinex.NTCP.Nautilus
 
         public override int GetCommandCode()
         {
-            return 0x30000; // 196608
+            return (int)NautilusCommands.GET_CAPABILITIES;
         }
 
         ///<summary>Type of Operation</summary>

@@ -7,7 +7,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
         public override int GetCommandCode()
         {
-            return 0x30003; // 196611
+            return (int)NautilusCommands.SEND_PROGRAM;
         }
 
 

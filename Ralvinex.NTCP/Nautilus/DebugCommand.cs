@@ -16,7 +16,7 @@ namespace Ralvinex.NTCP.Nautilus
 	/// </summary>
 	public override int GetCommandCode()
 	{
-		return 0x30007; // 196615
+		return (int)NautilusCommands.DEBUG;
 	}
 	/// <summary>
 	/// The values are implicit, from ADD_BREAKPOINT as 0 to ENABLE_STEP as 5, so the order must be

@@ -10,7 +10,7 @@ namespace Ralvinex.NTCP.Nautilus
 	  /// </summary>
 	  public override int GetCommandCode()
 	  {
-		return 0x30015; // 196629
+		return (int)NautilusCommands.FAKE;
 	  }
     }
 }

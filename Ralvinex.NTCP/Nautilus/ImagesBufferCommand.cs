@@ -11,7 +11,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 	public override int GetCommandCode()
 	{
-		return 0x30009; // 196617
+		return (int)NautilusCommands.IMAGES_BUFFER;
 	}
 
 	/// <summary>

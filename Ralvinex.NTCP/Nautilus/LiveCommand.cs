@@ -8,7 +8,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 	  public override int GetCommandCode()
 	  {
-		return 0x30008;// 196616
+		return (int)NautilusCommands.LIVE;
 	  }
 
 	  [NtcpRequestVarField(NtcpVarFieldID.NTCP_ID_RECEIVER)]

@@ -6,7 +6,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 	  public override int GetCommandCode()
 	  {
-		return 0x30006; // 196614
+		return (int)NautilusCommands.LOG;
 	  }
 
 	  [NtcpRequest(Parameters.OPERATION)]

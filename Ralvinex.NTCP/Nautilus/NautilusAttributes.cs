@@ -6,14 +6,14 @@ namespace Ralvinex.NTCP.Nautilus
     /// </summary>
     public class NautilusResponseAttribute : NtcpResponseAttribute
     {
-        public NautilusResponseAttribute(int subcode) : base(0x00010000 + subcode)
+        public NautilusResponseAttribute(int subcode) : base((int)NtcpCommandParameters.SUBCODE_START + subcode)
         {
         }
     }
 
     public class NautilusRequestAttribute : NtcpRequestAttribute
     {
-        public NautilusRequestAttribute(int subcode) : base(0x00010000 + subcode)
+        public NautilusRequestAttribute(int subcode) : base((int)NtcpCommandParameters.SUBCODE_START + subcode)
         {
         }
     }

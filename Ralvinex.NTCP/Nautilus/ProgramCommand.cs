@@ -4,7 +4,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 	  public override int GetCommandCode()
 	  {
-		return 0x30001; //196609
+		return (int)NautilusCommands.PROGRAM;
 	  }
 
 	[NtcpRequest(Parameters.OPERATION)]

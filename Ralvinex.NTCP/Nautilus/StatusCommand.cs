@@ -7,7 +7,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 	 public override int GetCommandCode()
 	 {
-		return 0x30004; // 196612
+		return (int)NautilusCommands.STATUS;
 	 }
 	 public enum Parameters
 	 {

@@ -4,7 +4,7 @@ namespace Ralvinex.NTCP.Nautilus
     {
 		public override int GetCommandCode()
 		{
-			return 0x3000C; // 196620
+			return (int)NautilusCommands.STEP_INFO;
 		}
 
 		
