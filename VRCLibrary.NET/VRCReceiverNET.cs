@@ -81,7 +81,7 @@ namespace VRCLibrary.NET
         #region [CONSTRUCTOR]
 
         public VRCReceiverNET(String localIP, ushort localPort, int timeoutMs,
-            ReceiverProtocol protocol, Encoding encoding, DecodedEventHandler decodedEvent, VRCReceiverStoppedEventHandler VRCReceiverStoppedStopped)
+            ReceiverProtocol protocol, Encoding encoding, DecodedEventHandler decodedEvent, VRCReceiverStoppedEventHandler receiverStopped)
         {
             this.localIP = localIP;
             this.localPort = localPort;
@@ -91,9 +91,9 @@ namespace VRCLibrary.NET
             this._protocol = protocol;
             this._encoding = encoding;
 
-            //1 - set mono delegades
+            // set the delegates
             DecodedEvent += decodedEvent;
-            VRCReceiverStopped += VRCReceiverStoppedStopped;
+            VRCReceiverStopped += receiverStopped;
 
             // The delegates are kept in fields so they are not collected while the vendor receiver
             // still holds them.
