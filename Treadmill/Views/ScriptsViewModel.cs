@@ -579,10 +579,9 @@ namespace Treadmill.Views
             try
             {
                 CompilationErrors = ScriptsModel.Inst.CompilationErrors;
-                // Any compile error switches to the compilation tab, index 2, which matches
-                // COMPILATION_TAB_INDEX.
+                // Any compile error switches to the compilation tab.
                 if (CompilationErrors != null && CompilationErrors.Count > 0)
-                    SelectedTabIndex = 2;
+                    SelectedTabIndex = COMPILATION_TAB_INDEX;
 
 
                 return true;
@@ -814,8 +813,8 @@ namespace Treadmill.Views
                 if (!HandleSave())
                     return false;
 
-                // Index 0 is EXECUTION_TAB_INDEX, so progress shows while the run goes on.
-                SelectedTabIndex = 0; //execution
+                // The execution tab, so progress shows while the run goes on.
+                SelectedTabIndex = EXECUTION_TAB_INDEX;
                 // Tracking starts before the empty-script check. An empty script leaves the memory
                 // timer running until a stop.
                 StartMemoryTracking();
